@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ZalmeFen.Controls.SystemCalib
+{
+    public partial class CameraRelationCalibControlA : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent builds the XAML content, so it must run before any member access.
+        /// </summary>
+        public CameraRelationCalibControlA()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using ZalmeFen.Controls.ControlCanvas.DrawingControl;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ZalmeFen.Controls.SystemCalib
+{
+    public partial class MotionSysCalibCircleView : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent builds the XAML content, so it must run before any member access.
+        /// </summary>
+        public MotionSysCalibCircleView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

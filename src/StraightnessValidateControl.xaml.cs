@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace ZalmeFen.Controls.SystemCalib
+{
+    public partial class StraightnessValidateControl : UserControl
+    {
+        /// <summary>
+        /// InitializeComponent builds the XAML content, so it must run before any member access.
+        /// </summary>
+        public StraightnessValidateControl()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
