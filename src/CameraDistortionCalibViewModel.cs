@@ -1,6 +1,5 @@
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
-using MwCalibManager;
 using ZalmeFen.Controls.ControlCanvas;
 using ZalmeFen.Device;
 using ZalmeFen.ManagerService;
@@ -231,7 +230,7 @@ namespace ZalmeFen.Controls.SystemCalib
             }
             // The .Value reads and int casts in the CalibSensorDistort constructor below depend on
             // this check having passed.
-            if (uiData.isDataComplete() == false)
+            if (uiData.isDataComplete())
             {
                 MessageBox.Show(LangGet.GetMessage("CameraDistortionCalibViewModelParameterSettingsAreIncompletePleaseCompleteThemAndThenCalculate"), null, null, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None);
                 return;

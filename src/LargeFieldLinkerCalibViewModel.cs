@@ -21,7 +21,7 @@ namespace ZalmeFen.Controls.SystemCalib
         ZalmeFen.ManagerService.IRunDelegate _camerasmallVision;
         LargeFieldLinkerData uiData;
         ZalsaLiaHelper algorithmHelper = ZalsaLiaHelper.Instance;
-        ObservableCollection<PrimShape> regions = null;
+        ObservableCollection<PrimShape> regions = new ObservableCollection<PrimShape>();
         public LargeFieldLinkerCalibViewModel(ZalmeFen.ManagerService.HardwareDevice p_device
             , IAxis p_axisX, IAxis p_axisY, IAxis p_axisZ, IAxis p_axisRotate, IParamList plist) : base(plist)
         {
@@ -100,8 +100,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 return new DelegateCommand(() => {
                     // With no drawn regions the small-field task runs on the camera alone; once
                     // any region exists the big-field task runs and receives the regions through
-                    // taskState. Regions starts null, so this throws until a collection is
-                    // assigned.
+                    // taskState.
                     if (regions.Count == 0)
                     {
                         BtnEnabled(() => {

@@ -265,13 +265,12 @@ namespace ZalmeFen.Controls.SystemCalib
             }
         }
 
-        public void startSetStartPointTask()
+        public async void startSetStartPointTask()
         {
             this.taskState.Regions = regions;
-            BtnEnabled(() => TaskManager.Instance.AsyncStart(_motionStartPosition, taskState), null);
-            // The center is copied from the start-axis values straight after the asynchronous
-            // start, so it holds the values from before this task writes its result. If StartAxisX
-            // or StartAxisY is null, the cast throws on the UI thread.
+            await BtnEnabled(() => TaskManager.Instance.AsyncStart(_motionStartPosition, taskState), null);
+            // The center is copied from the start-axis values once the task has written them. If
+            // StartAxisX or StartAxisY is null, the cast throws on the UI thread.
             selectedSingleUIData.CenterX = (double)selectedSingleUIData.StartAxisX;
             selectedSingleUIData.CenterY = (double)selectedSingleUIData.StartAxisY;
         }

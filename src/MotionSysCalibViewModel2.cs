@@ -1,10 +1,8 @@
 using ZalmeFen.Controls.ControlCanvas.Model;
 using ZalmeFen.Controls.SystemCalib.Tasks;
-using ZalmeFen.Controls.UI.Base;
 using ZalmeFen.Device;
 using ZalmeFen.Device.Drivers;
 using ZalmeFen.ManagerService;
-using ZalmeFen.Services.Converters;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System;
 using System.Collections.Generic;

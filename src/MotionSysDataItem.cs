@@ -37,12 +37,10 @@ namespace ZalmeFen.Controls.SystemCalib
             {
                 return _useUserDefineCameraId;
             }
-            // The setter raises BtnStartEnable, not UseUserDefineCameraId, so screens bound to
-            // this flag are not told when it changes.
             set
             {
                 _useUserDefineCameraId = value;
-                RaisePropertyChanged("BtnStartEnable");
+                RaisePropertyChanged("UseUserDefineCameraId");
             }
         }
         public string UserDefineCameraId { get; set; }

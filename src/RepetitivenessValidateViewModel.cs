@@ -1,8 +1,6 @@
 using ZalmeFen.Controls.SystemCalib.Tasks;
-using ZalmeFen.Controls.UI.Base;
 using ZalmeFen.Device;
 using ZalmeFen.ManagerService;
-using ZalmeFen.Services.Converters;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;

@@ -369,22 +369,18 @@ namespace ZalmeFen.Controls.SystemCalib
         IRunDelegate _rotateCaculate;
         private void Caculate()
         {
-            Func<Task> func = () =>
+            Func<Task> func = async () =>
              {
-                 var task = TaskManager.Instance.AsyncStart(_rotateCaculate, taskState);
+                 await TaskManager.Instance.AsyncStart(_rotateCaculate, taskState);
                  // Converts the computed centre from real-world into axis (ruler) coordinates and
-                 // overwrites RotateCenterX/Y with it. This runs right after AsyncStart returns,
-                 // not after the task has finished, so it reads whatever RotateCenterX/Y hold at
-                 // that moment; the conversion only reflects the new result if the task has
-                 // already written it. The cast to double throws if either value is null, for
-                 // example just after ClearDataCmd.
+                 // overwrites RotateCenterX/Y with it, once the task has written it. The cast to
+                 // double throws if either value is null, for example just after ClearDataCmd.
                  ZalsaLiaHelper.Instance.GetRulerByReal(SelectedHardwareDevice.Camera.Id, HardwareDevices[0].Camera.Id, new Point((double)UIData.RotateCenterX, (double)UIData.RotateCenterY), out _rulerPoint);
                  this.RaisePropertyChanged("RulerPoint");
                  // From here on RotateCenterX/Y are in axis coordinates, and running the
                  // calculation again converts them again.
                  UIData.RotateCenterX = _rulerPoint.X;
                  UIData.RotateCenterY = _rulerPoint.Y;
-                 return task;
              };
             BtnEnabled(func);
         }

@@ -7,7 +7,6 @@ using ZalmeFen.Device;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
 using SemiconductorVisionAlgorithm.SemiCalib;
-using SemiconductorVisionAlgorithm.SemiConvert;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System;
 using System.Collections.Generic;

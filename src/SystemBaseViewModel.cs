@@ -1,9 +1,6 @@
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
 using ZallavoFramework.Core.Common;
-using ZallavoFramework.Core.HardwareIO;
-using ZalsaLia.CoreSupport;
-using ZalsaLiaAssitant;
 using ZalmeFen.Controls.Components;
 using ZalmeFen.Device;
 using ZalmeFen.Device.Motion;

@@ -1,7 +1,6 @@
 using ZallavoControl;
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
-using ZallavoControl.Models;
 using MWCalib.Manager;
 using ZalmeFen.Device;
 using ZalmeFen.Device.Drivers;
@@ -9,7 +8,6 @@ using ZalmeFen.Device.Model;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
 using SemiconductorVisionAlgorithm.SemiCalib;
-using SemiconductorVisionAlgorithm.SemiFunction;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ZalmeFen.ManagerService;
-using ZalmeFen.Controls.ControlCanvas.View;
 using ZalmeFen.Controls.ControlCanvas.Model;
 using System.Collections.ObjectModel;
 using ZalmeFen.Device;

@@ -1,4 +1,3 @@
-using ZallavoFramework.Core.PatternTemplate;
 using ZalmeFen.Controls.ControlCanvas;
 using ZalmeFen.Controls.ControlCanvas.Model;
 using ZalmeFen.Device;
@@ -15,7 +14,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using ZalmeFen.Controls.Extensions;
 using ZalmeFen.Controls.SystemCalib.Tasks;
 
 namespace ZalmeFen.Controls.SystemCalib

@@ -4,7 +4,6 @@ using SemiconductorVisionAlgorithm.SemiParams;
 using SemiconductorVisionAlgorithm.SemiCalib;
 using SemiconductorVisionAlgorithm.SemiComAlgorithm;
 using SemiconductorVisionAlgorithm.SemiCaliper;
-using SemiconductorVisionAlgorithm.SemiGeometric;
 using MWCalibDataStruct;
 
 namespace ZalmeFen.Controls.SystemCalib

@@ -1,19 +1,13 @@
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
-using ZalmeFen.Configuration;
-using ZalmeFen.Configuration.UserManager;
 using ZalmeFen.Controls.ControlCanvas.Model;
 using ZalmeFen.Controls.SystemCalib;
 using ZalmeFen.Device;
-using ZalmeFen.Device.Helper;
 using ZalmeFen.Device.Model;
 using ZalmeFen.Device.Motion;
-using ZalmeFen.Device.MortorImpl;
-using ZalmeFen.Log;
 using ZalmeFen.ManagerService;
 using SemiconductorVisionAlgorithm;
 using SemiconductorVisionAlgorithm.SemiCalib;
-using SemiconductorVisionAlgorithm.SemiHelper;
 using SemiconductorVisionAlgorithm.SemiParams;
 using SemiconductorVisionAlgorithm.SemiWaferRecip;
 using System;
@@ -22,6 +16,7 @@ using System.Threading;
 using System.Windows;
 using MessageBox = ZallavoControl.Controls.MessageBox;
 using Point = SemiconductorVisionAlgorithm.SemiParams.Point;
+using SemiParams = SemiconductorVisionAlgorithm.SemiParams;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks
 {

@@ -1,19 +1,14 @@
 using ZallavoControl.Language;
-using ZalmeFen.Core.ObjectPool;
 using ZalmeFen.Device;
-using ZalmeFen.Device.Helper;
 using ZalmeFen.Device.Model;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
-using ZalmeFen.ManagerService.Clibrate;
 using SemiconductorVisionAlgorithm;
-using SemiconductorVisionAlgorithm.SemiHelper;
 using SemiconductorVisionAlgorithm.SemiParams;
 using SemiconductorVisionAlgorithm.SemiWaferRecip;
 using System;
 using System.Threading;
 using SemiconductorVisionAlgorithm.SemiCalib;
-using ZalmeFen.Controls.UIControl.ValueConverter;
 using ZalmeFen.Controls.SystemCalib;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks

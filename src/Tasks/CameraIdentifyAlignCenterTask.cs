@@ -1,23 +1,15 @@
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
-using ZalmeFen.Configuration;
-using ZalmeFen.Configuration.UserManager;
 using ZalmeFen.Controls.SystemCalib;
 using ZalmeFen.Device;
-using ZalmeFen.Device.Helper;
 using ZalmeFen.Device.Model;
-using ZalmeFen.Device.MortorImpl;
-using ZalmeFen.Log;
 using ZalmeFen.ManagerService;
-using ZalmeFen.ManagerService.Clibrate;
 using SemiconductorVisionAlgorithm;
-using SemiconductorVisionAlgorithm.SemiCalibBean;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System.IO;
 using System.Windows;
 using System.Windows.Media.Media3D;
 using SemiconductorVisionAlgorithm.SemiWaferRecip;
-using SemiconductorVisionAlgorithm.SemiHelper;
 using MessageBox = ZallavoControl.Controls.MessageBox;
 using Point = SemiconductorVisionAlgorithm.SemiParams.Point;
 

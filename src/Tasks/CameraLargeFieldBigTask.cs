@@ -1,7 +1,5 @@
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
-using ZalmeFen.Configuration;
-using ZalmeFen.Configuration.UserManager;
 using ZalmeFen.Controls.SystemCalib;
 using ZalmeFen.Device;
 using ZalmeFen.Device.Motion;
@@ -45,15 +43,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             return true;
         }
 
-        /// <summary>
-        /// Do reads the state as TaskRunState&lt;CameraRelationObj&gt;, while Check reads
-        /// TaskRunState&lt;LargerFieldLinkerObj&gt;.
-        /// </summary>
         public override void Do(object state)
         {
-            var s = state as TaskRunState<CameraRelationObj>;
+            var s = state as TaskRunState<LargerFieldLinkerObj>;
             var cameraWrapper = s.CameraWrapper;
-            var para = s.Extend.Parameter;
             // The first drawn rectangle sets the circle search area; its centre and size are
             // turned into top, left, bottom and right.
             var rectRegion = s.Extend.Regions[0].Region as ControlCanvas.Model.RectRegion;

@@ -1,14 +1,11 @@
 using ZallavoControl.Language;
-using ZalmeFen.Configuration;
-using ZalmeFen.Configuration.UserManager;
 using ZalmeFen.Controls.SystemCalib;
 using ZalmeFen.Device;
-using ZalmeFen.Device.Helper;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
-using ZalmeFen.ManagerService.Clibrate;
 using SemiconductorVisionAlgorithm;
 using SemiconductorVisionAlgorithm.SemiParams;
+using SemiParams = SemiconductorVisionAlgorithm.SemiParams;
 using System.Windows;
 using ZalmeFen.Device.Model;
 

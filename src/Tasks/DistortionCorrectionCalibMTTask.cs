@@ -8,7 +8,7 @@ using SemiconductorVisionAlgorithm;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System;
 using System.Collections.Generic;
-using static MWCalibDataStruct;
+using MWCalibDataStruct;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks
 {

@@ -1,9 +1,5 @@
 using ZallavoControl.Language;
 using ZallavoFramework.Core.Common;
-using MvCamCtrl.NET;
-using MvCamCtrl.NET.CameraParams;
-using ZalmeFen.Controls.PatternTemplate.Matching;
-using ZalmeFen.Controls.PatternTemplate.PatternTemplateViewModel;
 using ZalmeFen.Device;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;

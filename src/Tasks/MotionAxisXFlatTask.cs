@@ -1,13 +1,7 @@
 using ZallavoControl.Language;
-using ZallavoControl.Signal;
-using ZalmeFen.AlgorithmModel.MotionModel.DataModel;
 using ZalmeFen.Device;
 using ZalmeFen.Device.Motion;
-using ZalmeFen.Helper;
 using ZalmeFen.ManagerService;
-using ZalmeFen.ManagerService.TaskService;
-using ZalmeFen.MVVM.ViewModel;
-using ZalmeFen.PatternLibrary.MaskAlignmentTemplete.Button_Click;
 using SemiconductorVisionAlgorithm;
 using SemiconductorVisionAlgorithm.SemiCalib;
 using SemiconductorVisionAlgorithm.SemiComAlgorithm;

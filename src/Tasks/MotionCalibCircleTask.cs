@@ -1,14 +1,11 @@
 using ZallavoControl.Language;
-using ZalmeFen.AlgorithmModel.MotionModel.DataModel;
 using ZalmeFen.Device;
 using SemiconductorVisionAlgorithm.SemiCalib;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System.Collections.Generic;
 using System.Windows;
 using System;
-using ZalmeFen.Helper;
 using ZalmeFen.ManagerService;
-using ZalmeFen.ManagerService.TaskService;
 using ZalmeFen.Device.Motion;
 using MessageBox = ZallavoControl.Controls.MessageBox;
 using Point = SemiconductorVisionAlgorithm.SemiParams.Point;

@@ -2,7 +2,6 @@ using ZallavoControl.Controls;
 using ZallavoControl.Language;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
-using ZalmeFen.ManagerService.Interfaces;
 using SemiconductorVisionAlgorithm.SemiParams;
 using Stylet;
 using System;

@@ -3,8 +3,6 @@ using ZallavoControl.Language;
 using ZalmeFen.Controls.ControlCanvas.Model;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
-using ZalmeFen.ManagerService.Interfaces;
-using ZalmeFen.PatternTemplate.Template;
 using SemiconductorVisionAlgorithm.SemiParams;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks

@@ -2,7 +2,6 @@ using ZallavoControl.Controls;
 using ZallavoControl.Language;
 using ZalmeFen.Controls.ControlCanvas.Model;
 using ZalmeFen.ManagerService;
-using ZalmeFen.PatternTemplate.Template;
 using SemiconductorVisionAlgorithm.SemiParams;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks

@@ -7,13 +7,13 @@ using ZalmeFen.ManagerService;
 namespace ZalmeFen.Controls.SystemCalib.Tasks
 {
     /// <summary>
-    /// Moves X and Y to the point stored as PixX/PixY on the large-field camera calibration state.
+    /// Moves X and Y to the point stored as PixX/PixY on the large-field camera or camera relation state.
     /// </summary>
     public class MoveToPoint : DelegateBase
     {
         public override bool Check(object state)
         {
-            TaskRunState<LargeFieldCameraCalibViewModel.LargeFieldCameraObj> taskObj = state as TaskRunState<LargeFieldCameraCalibViewModel.LargeFieldCameraObj>;
+            dynamic taskObj = state;
             double? pixX = taskObj.PixX;
             double? pixY = taskObj.PixY;
             // Both coordinates must be set; Do uses them without checking again.
@@ -26,7 +26,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
         }
         public override void Do(object state)
         {
-            TaskRunState<LargeFieldCameraCalibViewModel.LargeFieldCameraObj> taskObj = state as TaskRunState<LargeFieldCameraCalibViewModel.LargeFieldCameraObj>;
+            dynamic taskObj = state;
             var axisX = taskObj.AxisX;
             var axisY = taskObj.AxisY;
             var axisZ = taskObj.AxisZ;

@@ -1,6 +1,5 @@
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
-using ZallavoControl.NotifyManager;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
 using SemiconductorVisionAlgorithm.SemiParams;
@@ -8,7 +7,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using static ZallavoControl.Controls.MessageBox;
-using static ZalmeFen.ManagerService.UIDataManager;
+using static ZalmeFen.Controls.SystemCalib.UIDataManager;
 using Point = SemiconductorVisionAlgorithm.SemiParams.Point;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks

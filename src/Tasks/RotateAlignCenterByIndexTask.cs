@@ -1,11 +1,10 @@
 using ZallavoControl.Controls;
 using ZallavoControl.Language;
-using ZallavoControl.NotifyManager;
 using ZalmeFen.ManagerService;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System.Windows;
 using static ZallavoControl.Controls.MessageBox;
-using static ZalmeFen.ManagerService.UIDataManager;
+using static ZalmeFen.Controls.SystemCalib.UIDataManager;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks
 {

@@ -1,13 +1,12 @@
 using ZallavoControl.Controls;
 using ZalmeFen.Device;
 using ZallavoControl.Language;
-using ZallavoControl.NotifyManager;
 using ZalmeFen.Device.Motion;
 using ZalmeFen.ManagerService;
 using SemiconductorVisionAlgorithm.SemiParams;
 using System.Windows;
 using static ZallavoControl.Controls.MessageBox;
-using static ZalmeFen.ManagerService.UIDataManager;
+using static ZalmeFen.Controls.SystemCalib.UIDataManager;
 
 namespace ZalmeFen.Controls.SystemCalib.Tasks
 {
