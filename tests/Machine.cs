@@ -15,7 +15,8 @@ namespace SystemCalib.Tests
 {
     public class Machine
     {
-        static Machine()
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseATemporaryDataDirectory()
         {
             UIDataManager.CalibDataDir = Path.Combine(Path.GetTempPath(), "SystemCalibTests", Guid.NewGuid().ToString("N"));
         }
