@@ -142,13 +142,15 @@ namespace SemiconductorVisionAlgorithm.SemiWaferRecip
             {
                 f = Math.Max(nr, nc);
             }
+            var fullImg = Shrink(img.Data, img.Width, 0, 0, img.Width, img.Height, 1);
+            var fullTpl = Shrink(tpl, tw, 0, 0, tw, th, 1);
             long bestSad = long.MaxValue;
             int br = 0, bc = 0;
             for (int y = Math.Max(0, bestR - f); y <= Math.Min(nr - 1, bestR + f); y++)
             {
                 for (int x = Math.Max(0, bestC - f); x <= Math.Min(nc - 1, bestC + f); x++)
                 {
-                    long s = Sad(img.Data, img.Width, y + r1, x + c1, tpl, tw, th, bestSad);
+                    long s = Sad(fullImg, img.Width, y + r1, x + c1, fullTpl, tw, th, bestSad);
                     if (s < bestSad)
                     {
                         bestSad = s;
@@ -165,8 +167,8 @@ namespace SemiconductorVisionAlgorithm.SemiWaferRecip
                 {
                     return 0;
                 }
-                double minus = Sad(img.Data, img.Width, br - dr, bc - dc, tpl, tw, th, long.MaxValue);
-                double plus = Sad(img.Data, img.Width, br + dr, bc + dc, tpl, tw, th, long.MaxValue);
+                double minus = Sad(fullImg, img.Width, br - dr, bc - dc, fullTpl, tw, th, long.MaxValue);
+                double plus = Sad(fullImg, img.Width, br + dr, bc + dc, fullTpl, tw, th, long.MaxValue);
                 double curv = minus - 2.0 * bestSad + plus;
                 return curv > 0 ? Math.Max(-0.5, Math.Min(0.5, (minus - plus) / (2 * curv))) : 0;
             }
@@ -198,20 +200,6 @@ namespace SemiconductorVisionAlgorithm.SemiWaferRecip
         }
 
         private static long Sad(int[] img, int stride, int r0, int c0, int[] tpl, int tw, int th, long limit)
-        {
-            long s = 0;
-            for (int y = 0; y < th && s < limit; y++)
-            {
-                int io = (r0 + y) * stride + c0, to = y * tw;
-                for (int x = 0; x < tw; x++)
-                {
-                    s += Math.Abs(img[io + x] - tpl[to + x]);
-                }
-            }
-            return s;
-        }
-
-        private static long Sad(byte[] img, int stride, int r0, int c0, byte[] tpl, int tw, int th, long limit)
         {
             long s = 0;
             for (int y = 0; y < th && s < limit; y++)
