@@ -10,6 +10,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
@@ -29,7 +30,7 @@ namespace ZalmeFen.Controls.SystemCalib
 
         private BitmapImage imageTestSource = new BitmapImage();
 
-        private BitmapImage imageTestDes = new BitmapImage();
+        private BitmapSource imageTestDes;
 
 
         /// <summary>
@@ -69,7 +70,7 @@ namespace ZalmeFen.Controls.SystemCalib
             }
         }
 
-        public BitmapImage ImageTestDes
+        public BitmapSource ImageTestDes
         {
             get => imageTestDes;
             set
@@ -148,22 +149,19 @@ namespace ZalmeFen.Controls.SystemCalib
 
         public ICommand TestCaliCmd => new DelegateCommand(delegate
         {
-            // CopyPixels needs a buffer of Height * Stride bytes. For 32bpp, a 640-pixel-wide
-            // image has a stride of 2560, so a 480-row image needs 1,228,800 bytes.
-            BitmapSource bitmapSource = ImageTestSource;
-            Bitmap bitmap = new Bitmap(bitmapSource.PixelWidth, bitmapSource.PixelHeight, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
-            BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(System.Drawing.Point.Empty, bitmap.Size), ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
-            bitmapSource.CopyPixels(Int32Rect.Empty, bitmapData.Scan0, bitmapData.Height * bitmapData.Stride, bitmapData.Stride);
-            bitmap.UnlockBits(bitmapData);
-            System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            BitmapData bitmapData2 = bitmap.LockBits(rect, ImageLockMode.ReadWrite, bitmap.PixelFormat);
-            IntPtr scan = bitmapData2.Scan0;
-            Camera imageIn = new Camera(bitmap.Height, bitmap.Width, "byte", scan);
+            // map_image takes and gives an 8-bit grey image of Width * Height bytes, so the chosen
+            // image is handed over as Gray8 and the output is shown as Gray8.
+            BitmapSource bitmapSource = new FormatConvertedBitmap(ImageTestSource, System.Windows.Media.PixelFormats.Gray8, null, 0);
+            byte[] pixels = new byte[bitmapSource.PixelWidth * bitmapSource.PixelHeight];
+            bitmapSource.CopyPixels(pixels, bitmapSource.PixelWidth, 0);
+            IntPtr scan = Marshal.AllocHGlobal(pixels.Length);
+            Marshal.Copy(pixels, 0, scan, pixels.Length);
+            Camera imageIn = new Camera(bitmapSource.PixelHeight, bitmapSource.PixelWidth, "byte", scan);
             // The mapping uses the parameters stored under uiData.Id, so a calibration or load
             // must come first.
             CalibManager.Instance.map_image(imageIn, uiData.Id, 4, out var imageOut);
-            Bitmap source = new Bitmap(imageOut.Width, imageOut.Height, imageOut.Width, System.Drawing.Imaging.PixelFormat.Format32bppRgb, imageOut.Ptr);
-            ImageTestDes = BitmapToBitmapImage(source);
+            Marshal.FreeHGlobal(scan);
+            ImageTestDes = BitmapSource.Create(imageOut.Width, imageOut.Height, 96, 96, System.Windows.Media.PixelFormats.Gray8, null, imageOut.Ptr, imageOut.Width * imageOut.Height, imageOut.Width);
         });
 
         /// <summary>
@@ -187,6 +185,7 @@ namespace ZalmeFen.Controls.SystemCalib
 
         public ICommand ReadDataCmd => new DelegateCommand(delegate
         {
+            uiData.Read();
             // IsManualCreated is only set by SaveDataCmd, so data that has never been saved is
             // reported as missing.
             if (!uiData.IsManualCreated)
@@ -236,9 +235,9 @@ namespace ZalmeFen.Controls.SystemCalib
                 return;
             }
 
-            // The calibration images are enumerated from the FilePath folder. Every file in it is
+            // The calibration images are enumerated from the ImagePath folder. Every file in it is
             // opened as a Bitmap, so a file that is not an image throws here.
-            DirectoryInfo directoryInfo = new DirectoryInfo(UIData.FilePath);
+            DirectoryInfo directoryInfo = new DirectoryInfo(UIData.ImagePath);
 
             
             List<Camera> calibTabImages = new List<Camera>();

@@ -25,7 +25,7 @@ namespace ZalmeFen.Controls.SystemCalib
            : base(plist)
         {
             // This must be set before InitConstruct, because InitData reads it to choose how
-            // CameraId is filled and whether sensors are built.
+            // CameraId is filled.
             _useCameraExtendId = useCameraExtendId;
            
             InitConstruct(p_devices, plist);
@@ -116,9 +116,7 @@ namespace ZalmeFen.Controls.SystemCalib
         protected override void SelectedHardwareChange()
         {
             // The data item and the sensor are both looked up by the camera Id. SingleOrDefault
-            // throws if two sensors share that serial number. It returns null when none matches,
-            // which always happens when the view model was built without the extend-id flag,
-            // because sensors is only filled in that mode.
+            // throws if two sensors share that serial number.
             var cid = selectedHardwareDevice.Camera.Id;
             SelectedSingleUIData = uiData.GetDistortionCorrectionUISingleData(selectedHardwareDevice.Camera.Id);
             selectedSensor = sensors.SingleOrDefault(p => p.Serial_number == cid);
@@ -249,6 +247,10 @@ namespace ZalmeFen.Controls.SystemCalib
                         newItem.CameraId = cpo.ID;
                         uiData.Datas.Add(newItem);
                     }
+                    if (!sensors.Exists(w => w.Serial_number == cameraExtend.Id))
+                    {
+                        sensors.Add(new SensorPix() { Serial_number = cameraExtend.Id, Moudel_id = 0, Width = cpo.PixWidth, Height = cpo.PixHeight, Xdir = -1, Ydir = -1 });
+                    }
                 }
             }
         }
@@ -309,23 +311,23 @@ namespace ZalmeFen.Controls.SystemCalib
 
         public void StartCameraXCaliTask()
         {
-            taskState.Regions = regions;
+            var cameraParaState = GetCameraParaTaskState(SelectedSingleUIData.CameraId, selectedSensor, regions);
             // The angle is reset to 0 before each pixel-scale task, so a value left by an earlier
             // run is not carried over.
-            taskState.Extend.SensorPix.Deg = 0;//传递角度，这里暂定为0
+            selectedSensor.Deg = 0;//传递角度，这里暂定为0
             BtnEnabled(() =>
             {
-                return TaskManager.Instance.AsyncStart(_caculateXDet, taskState);
+                return TaskManager.Instance.AsyncStart(_caculateXDet, cameraParaState);
             }, null);  //所有按钮可用
         }
 
         public void StartCameraYCaliTask()
         {
-            taskState.Regions = regions;
-            taskState.Extend.SensorPix.Deg = 0;//传递角度，这里暂定为0
+            var cameraParaState = GetCameraParaTaskState(SelectedSingleUIData.CameraId, selectedSensor, regions);
+            selectedSensor.Deg = 0;//传递角度，这里暂定为0
             BtnEnabled(() =>
             {
-                return TaskManager.Instance.AsyncStart(_caculateYDet, taskState);
+                return TaskManager.Instance.AsyncStart(_caculateYDet, cameraParaState);
             }, null);  //所有按钮可用
         }
 

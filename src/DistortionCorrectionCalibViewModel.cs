@@ -114,8 +114,7 @@ namespace ZalmeFen.Controls.SystemCalib
             string id = selectedHardwareDevice.Camera.Id;
             SelectedSingleUIData = uiData.GetDistortionCorrectionUISingleData(selectedHardwareDevice.Camera.Id);
             // SingleOrDefault throws if two sensors share a serial number. InitData only adds a
-            // serial that is not already present, which keeps this lookup valid. In the non-extend
-            // mode sensors stays empty, so selectedSensor is always null.
+            // serial that is not already present, which keeps this lookup valid.
             selectedSensor = sensors.SingleOrDefault(p => p.Serial_number == id);
 
             // A device without its own axis keeps the axis already held, which may come from the
@@ -159,8 +158,8 @@ namespace ZalmeFen.Controls.SystemCalib
 
         private void InitData(DistortionCorrectionData p_uiData, List<HardwareDevice> p_devices)
         {
-            // In extend mode CameraId is the wrapper Id itself, and a SensorPix with the camera's
-            // pixel size is registered. The other mode uses the CameraPO ID and builds no sensors.
+            // In extend mode CameraId is the wrapper Id itself, and the other mode uses the
+            // CameraPO ID. Both register a SensorPix with the camera's pixel size.
             if (_useCameraExtendId)
             {
                 foreach (var d in p_devices)
@@ -228,6 +227,10 @@ namespace ZalmeFen.Controls.SystemCalib
                         uidata.Name = camExt.Name;
                         uidata.CameraId = p.ID;
                         uiData.Datas.Add(uidata);
+                    }
+                    if (!sensors.Exists(w => w.Serial_number == camExt.Id))
+                    {
+                        sensors.Add(new SensorPix() { Serial_number = camExt.Id, Moudel_id = 0, Width = p.PixWidth, Height = p.PixHeight, Xdir = -1, Ydir = -1 });
                     }
                 }
             }
@@ -308,24 +311,24 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         public void StartCameraXCaliTask()
         {
-            this.taskState.Regions = regions;
+            var cameraParaState = GetCameraParaTaskState(SelectedSingleUIData.CameraId, selectedSensor, regions);
             // The angle is reset to 0 before each X or Y pixel measurement so the new run does not
-            // start from an earlier angle. This needs Extend.SensorPix to be non-null.
-            this.taskState.Extend.SensorPix.Deg = 0;
+            // start from an earlier angle.
+            selectedSensor.Deg = 0;
             base.BtnEnabled(
                      () =>
                      {
-                         return TaskManager.Instance.AsyncStart(_caculateXDet, taskState);
+                         return TaskManager.Instance.AsyncStart(_caculateXDet, cameraParaState);
                      });
         }
         public void StartCameraYCaliTask()
         {
-            this.taskState.Regions = regions;
-            this.taskState.Extend.SensorPix.Deg = 0;
+            var cameraParaState = GetCameraParaTaskState(SelectedSingleUIData.CameraId, selectedSensor, regions);
+            selectedSensor.Deg = 0;
             base.BtnEnabled(
                      () =>
                      {
-                         return TaskManager.Instance.AsyncStart(_caculateYDet, taskState);
+                         return TaskManager.Instance.AsyncStart(_caculateYDet, cameraParaState);
                      });
         }
         /// <summary>

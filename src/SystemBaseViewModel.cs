@@ -163,6 +163,25 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             return m_enabled;
         }
+
+        /// <summary>
+        /// The state that the pixel-size tasks (CameraXDetTask, CameraYDetTask) read, for a screen
+        /// other than the camera-parameter one: its axes, camera and regions, the camera's record
+        /// in CameraParamData under cameraId, and the screen's sensor for that camera.
+        /// </summary>
+        protected TaskRunState<CameraParaObj> GetCameraParaTaskState(string cameraId, SemiconductorVisionAlgorithm.SemiCalib.SensorPix sensor, System.Collections.ObjectModel.ObservableCollection<ControlCanvas.Model.PrimShape> regions)
+        {
+            return new TaskRunState<CameraParaObj>()
+            {
+                AxisX = AxisX,
+                AxisY = AxisY,
+                AxisZ = AxisZ,
+                AxisRotate = AxisRotate,
+                CameraWrapper = selectedHardwareDevice.Camera,
+                Regions = regions,
+                Extend = new CameraParaObj() { Parameter = UIDataManager.Instance.GetUIData<CameraParamData>(_plist).GetCameraParaUISingleData(cameraId), SensorPix = sensor },
+            };
+        }
         #endregion
         private double shapeThickness = 2;
 

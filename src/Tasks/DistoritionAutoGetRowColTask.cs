@@ -16,7 +16,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
         /// <summary>
         /// Filled by Check and read by Do, so the same instance must run Check before Do.
         /// </summary>
-        public List<Point> listRealPts;
         public List<Point> listSortedPixelPts;
         public override bool Check(object state)
         {
@@ -47,11 +46,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 MessageBox.Show("圆间距不能为0", "", "提示");
                 return false;
             }
-            // StartRealX, StartRealY, Rows and Columns are read with Value without a null check.
-            ZalsaLiaHelper.Instance.SortRealPts(selectedSingleUIData.StartRealX.Value, selectedSingleUIData.StartRealY.Value,
-                 selectedSingleUIData.Step.Value
-                 , selectedSingleUIData.Rows.Value,
-                 selectedSingleUIData.Columns.Value, out listRealPts, selectedSingleUIData.XPositiveDir, selectedSingleUIData.YPositiveDir);
             var shapeRect = taskRunState.Regions[0].Region as RectRegion;
             var x = shapeRect.CenterPoint.X - shapeRect.Width / 2;
             var y = shapeRect.CenterPoint.Y - shapeRect.Height / 2;
@@ -88,7 +82,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             ZalmeFen.ManagerService.MwCameraExtend wrapper = taskRunState.CameraWrapper;
             DistortionCorrectionDataItem selectedSingleUIData = taskRunState.Extend;
             bool calculateResult = false;
-            // Only the pixel points and spacing are used here; the real-point list is not passed.
             calculateResult = ZalsaLiaHelper.Instance.CalculateRowColByPixPts(wrapper.Id, listSortedPixelPts, selectedSingleUIData.Step.Value, out rowsSearch, out colsSearch);
             workerDispatcher.Invoke(() =>
             {
