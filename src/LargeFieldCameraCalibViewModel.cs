@@ -642,9 +642,9 @@ namespace ZalmeFen.Controls.SystemCalib
                 // The window mode value 4 is passed to the algorithm together with the selected
                 // camera ID.
                 CalibManager.Instance.map_image(cvImage, SelectedHardwareDevice.Camera.Id, 4, out SemiParams.Camera outimage); //窗口化
-                byte[] managedArray = new byte[size];
-                Marshal.Copy(cvImage.Ptr, managedArray, 0, size);
-                ImageSource = UpdateBitmap(managedArray, cvImage.Width, cvImage.Height, cameraData.Bit);
+                byte[] managedArray = new byte[outimage.Width * outimage.Height * cameraData.Bit];
+                Marshal.Copy(outimage.Ptr, managedArray, 0, managedArray.Length);
+                ImageSource = UpdateBitmap(managedArray, outimage.Width, outimage.Height, cameraData.Bit);
                 MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibViewModelCollectionSuccessfully"), "", "", MessageBoxButton.OK, MessageBoxImage.None);
             }
             catch { }

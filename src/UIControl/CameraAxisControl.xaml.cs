@@ -17,7 +17,7 @@ namespace ZalmeFen.Controls.UIControl
     /// <summary>
     /// Camera view of a calibration screen; its DataContext is the screen's view model. Shows the
     /// selected camera's live image, turns a dragged rectangle into the view model's one region,
-    /// reports the mouse pixel and jogs the X/Y axes.
+    /// reports the clicked pixel and jogs the X/Y axes.
     /// </summary>
     public partial class CameraAxisControl : UserControl
     {
@@ -93,6 +93,8 @@ namespace ZalmeFen.Controls.UIControl
         {
             if (bitmap == null) return;
             dragStart = ImagePoint(e);
+            SetViewModelDouble("CurrentPixX", dragStart.Value.X);
+            SetViewModelDouble("CurrentPixY", dragStart.Value.Y);
             overlay.CaptureMouse();
             SetRect(dragStart.Value, dragStart.Value);
             roiRect.Visibility = Visibility.Visible;
@@ -102,8 +104,6 @@ namespace ZalmeFen.Controls.UIControl
         {
             if (bitmap == null) return;
             var p = ImagePoint(e);
-            SetViewModelDouble("CurrentPixX", p.X);
-            SetViewModelDouble("CurrentPixY", p.Y);
             pixText.Text = string.Format(CultureInfo.InvariantCulture, "col {0:0}, row {1:0}", p.X, p.Y);
             if (dragStart != null) SetRect(dragStart.Value, p);
         }

@@ -119,7 +119,7 @@ namespace ZalmeFen.Device
                     }
                 }
             }
-            return new CameraData { BufferData = buffer, Width = (uint)width, Height = (uint)height, Bit = 8 };
+            return new CameraData { BufferData = buffer, Width = (uint)width, Height = (uint)height, Bit = 1 };
         }
     }
 
