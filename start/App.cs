@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using ZalmeFen.Controls.SystemCalib;
@@ -16,13 +17,18 @@ namespace SystemCalib.Start
         [STAThread]
         public static void Main()
         {
+            // The wide-range screen writes CalibData\<camera id>.txt relative to the working
+            // directory, which is the base folder that holds UIDataManager.CalibDataDir.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.CreateDirectory(UIDataManager.CalibDataDir);
             var app = new Application();
             var x = new SimulatedAxis("X", 0);
             var y = new SimulatedAxis("Y", 1);
             var z = new SimulatedAxis("Z", 2);
             var r = new SimulatedAxis("R", 3);
-            // A single mark, and a dot-grid plate with a 1 mm pitch elsewhere on the stage.
-            var scene = new List<SceneDisc>() { new SceneDisc(10, 10, 0.3) };
+            // A single mark, a mark on the rotary table 2 mm from its centre (20, 20), and a dot-grid
+            // plate with a 1 mm pitch elsewhere on the stage.
+            var scene = new List<SceneDisc>() { new SceneDisc(10, 10, 0.3), new SceneDisc(22, 20, 0.3, true) };
             for (int row = 0; row < 9; row++)
             {
                 for (int col = 0; col < 9; col++)
@@ -32,9 +38,9 @@ namespace SystemCalib.Start
             }
             HardwareDevice Device(string id, double pixelSize, double angle, bool mirrorY, double offset)
             {
-                var camera = new MwCamera(new CameraPO() { ID = id, PixWidth = 640, PixHeight = 480 }, x, y, scene)
+                var camera = new MwCamera(new CameraPO() { ID = id, PixWidth = 640, PixHeight = 480 }, x, y, scene, r)
                 {
-                    PixelSize = pixelSize, Angle = angle, MirrorY = mirrorY, OffsetX = offset, OffsetY = offset
+                    PixelSize = pixelSize, Angle = angle, MirrorY = mirrorY, OffsetX = offset, OffsetY = offset, TableX = 20, TableY = 20
                 };
                 camera.StartGrabbing();
                 return new HardwareDevice() { Camera = new MwCameraExtend() { Id = id, Name = id, Camera = camera }, AxisX = x, AxisY = y, AxisZ = z, AxisTh = r };

@@ -30,6 +30,7 @@ namespace SystemCalib.Tests
             Assert.InRange(realOut.X - expected.X, -1e-6, 1e-6);
             Assert.InRange(realOut.Y - expected.Y, -1e-6, 1e-6);
             Assert.InRange(rulerOut.X - expected.X, -1e-6, 1e-6);
+            Assert.InRange(rulerOut.Y - expected.Y, -1e-6, 1e-6);
         }
 
         [Fact]

@@ -161,8 +161,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                         // The stage position after centring is taken as the measured coordinate of
                         // this mark.
                         Point currentPoint = new Point(axisX.State.ActualPos, axisY.State.ActualPos);
-                        // When IsVerify is set, points go only to the three verification lists,
-                        // and the calibration rows for this pass stay empty.
+                        // Each selected mode gets the point: IsVerify the three verification lists,
+                        // IsCalib the calibration rows.
                         if (selectedSingleUIData.IsVerify)
                         {
                             ZalsaLiaHelper.Instance.Get_real_by_ruler(cameraWrapper.Id, cameraWrapper.Id, currentPoint, out Point rulerPoint);
@@ -170,7 +170,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                             listRulerPoints.Add(rulerPoint);
                             listRealCalculatedPoints.Add(currentPoint);
                         }
-                        else
+                        if (selectedSingleUIData.IsCalib)
                         {
                             listTableItems.Add(new TruthTableItem(0, 0, 0, 0)
                             {
@@ -200,13 +200,13 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 listListTableItems.Add(listTableItems);
             }
 
-            // Only one of the two runs. Calibration takes precedence when both modes are selected,
-            // and the other result keeps its false default.
+            // Each selected mode runs, calibration first; a mode not selected keeps its false
+            // result.
             if (selectedSingleUIData.IsCalib)
             {
                 calibResult = ZalsaLiaHelper.Instance.CalibMotionAffine(cameraWrapper.Id, listListTableItems, rowGrid, colGrid);
             }
-            else if (selectedSingleUIData.IsVerify)
+            if (selectedSingleUIData.IsVerify)
             {
                 verifyResult = ZalsaLiaHelper.Instance.MotionVerify(cameraWrapper.Id, listRealCalculatedPoints, listRealPoints, listRulerPoints, UIDataManager.CalibDataDir);
             }

@@ -231,7 +231,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                             Point realPoint;
                             // realMotionPoints holds the ruler reading at the aligned axis
                             // position and is used only for verification.
-                            ZalsaLiaHelper.Instance.Get_real_by_ruler(cameraWrapper.Id, cameraWrapper.Id, axisPoint, out realPoint);
+                            var calibId = selectedSingleUIData.UseUserDefineCameraId ? selectedSingleUIData.UserDefineCameraId : cameraWrapper.Id;
+                            ZalsaLiaHelper.Instance.Get_real_by_ruler(calibId, calibId, axisPoint, out realPoint);
                             realMotionPoints.Add(realPoint);
                             axisList.Add(axisPoint);
                             //计算每点的真实值

@@ -54,8 +54,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var left = rectRegion.CenterPoint.X - rectRegion.Width / 2;
                 rectangle = new Rectangle1(top, left, top + rectRegion.Height, left + rectRegion.Width);
             }
-            // The taught ruler range bounds the grid only once a maximum above the minimum is set.
-            bool hasRange = uiData.MaxRulerX > uiData.MinRulerX && uiData.MaxRulerY > uiData.MinRulerY;
             int columns = uiData.Columns.Value;
             int count = uiData.Rows.Value * columns;
             for (int index = uiData.CurrentCalibPointIndex; index < count; index++)
@@ -66,25 +64,22 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 double x = uiData.StartAxisX.Value + col * uiData.ColumnStep.Value;
                 double y = uiData.StartAxisY.Value + row * uiData.RowStep.Value;
                 var item = new VisionCalibDataItem() { RulerX = x, RulerY = y, IsUse = false };
-                if (!hasRange || (x >= uiData.MinRulerX && x <= uiData.MaxRulerX && y >= uiData.MinRulerY && y <= uiData.MaxRulerY))
+                MortorMotion.SafeAbsoluteMove(axisX, x, false);
+                MortorMotion.SafeAbsoluteMove(axisY, y, false);
+                if (uiData.EnableMoveEvent)
                 {
-                    MortorMotion.SafeAbsoluteMove(axisX, x, false);
-                    MortorMotion.SafeAbsoluteMove(axisY, y, false);
-                    if (uiData.EnableMoveEvent)
-                    {
-                        PointMoveEvent?.Invoke(x, y);
-                    }
-                    SystemCallHelper.WaitAxisPosition(uiData.WaitAxisPositionTimeOut, CancellationToken.None, axisX, axisY);
-                    Thread.Sleep(uiData.SleepTime);
-                    if (SystemCallHelper.GetCircleCenter(runState.CameraWrapper, rectangle, out _, out var pixel))
-                    {
-                        item.IsUse = true;
-                        item.PixelX = pixel.Y;
-                        item.PixelY = pixel.X;
-                    }
-                    item.RulerX = axisX.GetPositionImmediate();
-                    item.RulerY = axisY.GetPositionImmediate();
+                    PointMoveEvent?.Invoke(x, y);
                 }
+                SystemCallHelper.WaitAxisPosition(uiData.WaitAxisPositionTimeOut, CancellationToken.None, axisX, axisY);
+                Thread.Sleep(uiData.SleepTime);
+                if (SystemCallHelper.GetCircleCenter(runState.CameraWrapper, rectangle, out _, out var pixel))
+                {
+                    item.IsUse = true;
+                    item.PixelX = pixel.Y;
+                    item.PixelY = pixel.X;
+                }
+                item.RulerX = axisX.GetPositionImmediate();
+                item.RulerY = axisY.GetPositionImmediate();
                 progress.Report(new WideRangeCalibInfoProgress() { Row = row, Col = col, Index = index + 1, VisionCalibDataItem = item, Result = item.IsUse });
             }
             // Background priority lets the progress reports already queued reach the view model first.

@@ -1005,12 +1005,19 @@ namespace SemiconductorVisionAlgorithm.SemiCalib
             return any;
         }
 
-        /// <summary>Rotation centre (r = X, c = Y) of the points by an algebraic least-squares circle fit; stored as the camera's CalibXYT.</summary>
+        /// <summary>
+        /// Rotation centre (r = X, c = Y), in the real frame, of the stage points mapped through the
+        /// camera's XY calibration, by an algebraic least-squares circle fit; stored as the camera's CalibXYT.
+        /// </summary>
         public bool calib_rotate_plate_centre(string id, int calibId, List<Point> ruler, out double r, out double c)
         {
             r = c = 0;
-            if (id == null || ruler == null || ruler.Any(p => p == null)
-                || !CalibMath.FitCircle(ruler.Select(p => p.X).ToList(), ruler.Select(p => p.Y).ToList(), out r, out c, out _))
+            if (id == null || ruler == null || ruler.Any(p => p == null))
+            {
+                return false;
+            }
+            var real = ruler.Select(p => { get_real_by_ruler(id, id, p, out var q); return q; }).ToList();
+            if (!CalibMath.FitCircle(real.Select(p => p.X).ToList(), real.Select(p => p.Y).ToList(), out r, out c, out _))
             {
                 return false;
             }

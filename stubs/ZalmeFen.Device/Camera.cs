@@ -1,7 +1,8 @@
 // Stand-in for the camera drivers (ZalmeFen.Device cameras, CameraData, CameraPO,
 // DriverLibCommon): devices that can't be had here. A simulated camera that, while grabbing,
 // renders an 8-bit grey frame of a light plate with dark discs at stage coordinates, seen at the
-// current X/Y axis positions through its pixel size, angle and mirroring.
+// current X/Y axis positions through its pixel size, angle and mirroring; discs on the rotary
+// table turn about the table's centre by the R axis position.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,42 +26,49 @@ namespace ZalmeFen.Device
     }
 
     /// <summary>
-    /// A dark disc on the plate, in stage coordinates.
+    /// A dark disc on the plate, or on the rotary table (at R = 0), in stage coordinates.
     /// </summary>
     public class SceneDisc
     {
-        public SceneDisc(double x, double y, double radius)
+        public SceneDisc(double x, double y, double radius, bool onTable = false)
         {
             X = x;
             Y = y;
             Radius = radius;
+            OnTable = onTable;
         }
 
         public double X { get; }
         public double Y { get; }
         public double Radius { get; }
+        public bool OnTable { get; }
     }
 
     /// <summary>
     /// With the axes at A, the camera sees stage point S = A + (OffsetX, OffsetY) at the image
     /// centre; a stage point P lies at d = P - S, u = (d.x cos a + d.y sin a) / PixelSize,
     /// v = (-d.x sin a + d.y cos a) / PixelSize, negated by MirrorX / MirrorY, column = W/2 + u,
-    /// row = H/2 + v.
+    /// row = H/2 + v. A disc on the table is first turned counter-clockwise about (TableX, TableY)
+    /// by the R axis position in degrees.
     /// </summary>
     public class MwCamera
     {
-        public MwCamera(CameraPO connectId, IAxis axisX, IAxis axisY, List<SceneDisc> scene)
+        public MwCamera(CameraPO connectId, IAxis axisX, IAxis axisY, List<SceneDisc> scene, IAxis axisR = null)
         {
             ConnectId = connectId;
             AxisX = axisX;
             AxisY = axisY;
             Scene = scene;
+            AxisR = axisR;
         }
 
         public object ConnectId { get; }
         public IAxis AxisX { get; }
         public IAxis AxisY { get; }
+        public IAxis AxisR { get; }
         public List<SceneDisc> Scene { get; }
+        public double TableX { get; set; }
+        public double TableY { get; set; }
         public double PixelSize { get; set; } = 0.01;
         public double Angle { get; set; }
         public bool MirrorX { get; set; }
@@ -102,9 +110,16 @@ namespace ZalmeFen.Device
             }
             double a = Angle * Math.PI / 180, cos = Math.Cos(a), sin = Math.Sin(a);
             double sx = AxisX.State.ActualPos + OffsetX, sy = AxisY.State.ActualPos + OffsetY;
+            double t = (AxisR?.State.ActualPos ?? 0) * Math.PI / 180, tcos = Math.Cos(t), tsin = Math.Sin(t);
             foreach (var disc in Scene)
             {
-                double dx = disc.X - sx, dy = disc.Y - sy;
+                double px = disc.X, py = disc.Y;
+                if (disc.OnTable)
+                {
+                    px = TableX + (disc.X - TableX) * tcos - (disc.Y - TableY) * tsin;
+                    py = TableY + (disc.X - TableX) * tsin + (disc.Y - TableY) * tcos;
+                }
+                double dx = px - sx, dy = py - sy;
                 double u = (dx * cos + dy * sin) / PixelSize, v = (-dx * sin + dy * cos) / PixelSize;
                 double col = width / 2.0 + (MirrorX ? -u : u), row = height / 2.0 + (MirrorY ? -v : v);
                 double r = disc.Radius / PixelSize;
