@@ -63,7 +63,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 int col = index % columns;
                 double x = uiData.StartAxisX.Value + col * uiData.ColumnStep.Value;
                 double y = uiData.StartAxisY.Value + row * uiData.RowStep.Value;
-                var item = new VisionCalibDataItem() { RulerX = x, RulerY = y, IsUse = false };
+                var item = new VisionCalibDataItem() { IsUse = false };
                 MortorMotion.SafeAbsoluteMove(axisX, x, false);
                 MortorMotion.SafeAbsoluteMove(axisY, y, false);
                 if (uiData.EnableMoveEvent)
