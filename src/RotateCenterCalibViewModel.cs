@@ -372,15 +372,11 @@ namespace ZalmeFen.Controls.SystemCalib
             Func<Task> func = async () =>
              {
                  await TaskManager.Instance.AsyncStart(_rotateCaculate, taskState);
-                 // Converts the computed centre from real-world into axis (ruler) coordinates and
-                 // overwrites RotateCenterX/Y with it, once the task has written it. The cast to
+                 // Converts the computed real-world centre into axis (ruler) coordinates for the
+                 // RulerPoint display; RotateCenterX/Y stay in the real frame. The cast to
                  // double throws if either value is null, for example just after ClearDataCmd.
                  ZalsaLiaHelper.Instance.GetRulerByReal(SelectedHardwareDevice.Camera.Id, HardwareDevices[0].Camera.Id, new Point((double)UIData.RotateCenterX, (double)UIData.RotateCenterY), out _rulerPoint);
                  this.RaisePropertyChanged("RulerPoint");
-                 // From here on RotateCenterX/Y are in axis coordinates, and running the
-                 // calculation again converts them again.
-                 UIData.RotateCenterX = _rulerPoint.X;
-                 UIData.RotateCenterY = _rulerPoint.Y;
              };
             BtnEnabled(func);
         }

@@ -14,7 +14,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 {
     /// <summary>
     /// Visits a grid of stage positions, centres the circle at each one, and passes the collected
-    /// points either to affine calibration or to verification.
+    /// points to affine calibration, to verification, or to both when both modes are ticked.
     /// </summary>
     public class MotionCalibCircleTask : DelegateBase
     {
