@@ -86,7 +86,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         public BitmapImage BitmapToBitmapImage(Bitmap bitmap)
         {
-            Bitmap bitmap2 = new Bitmap(bitmap.Width, bitmap.Height);
+            using Bitmap bitmap2 = new Bitmap(bitmap.Width, bitmap.Height);
             for (int i = 0; i < bitmap.Width; i++)
             {
                 for (int j = 0; j < bitmap.Height; j++)
@@ -96,7 +96,7 @@ namespace ZalmeFen.Controls.SystemCalib
                     bitmap2.SetPixel(i, j, color);
                 }
             }
-            MemoryStream memoryStream = new MemoryStream();
+            using MemoryStream memoryStream = new MemoryStream();
             bitmap2.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
@@ -241,6 +241,7 @@ namespace ZalmeFen.Controls.SystemCalib
 
             
             List<Camera> calibTabImages = new List<Camera>();
+            Dictionary<Bitmap, BitmapData> lockedBitmaps = new Dictionary<Bitmap, BitmapData>();
             foreach (FileInfo file in directoryInfo.GetFiles())
             {
                 Bitmap bitmap = new Bitmap(file.FullName);
@@ -249,9 +250,10 @@ namespace ZalmeFen.Controls.SystemCalib
                 BitmapData bitmapData = bitmap.LockBits(rect, ImageLockMode.ReadWrite, bitmap.PixelFormat);
                 IntPtr scan = bitmapData.Scan0;
                 // Camera wraps the locked pixel pointer, so the bitmap data stays locked for as
-                // long as the wrapper is in use.
+                // long as the wrapper is in use, and is released after the calibration.
                 Camera camera = new Camera(bitmap.Height, bitmap.Width, "byte", scan);
                 calibTabImages.Add(camera);
+                lockedBitmaps.Add(bitmap, bitmapData);
             }
 
             // Cx, Cy, Width and Height are truncated to int on the way in; for example, a Cx of
@@ -260,6 +262,11 @@ namespace ZalmeFen.Controls.SystemCalib
             // The plate description is read from caltab_120mm.descr inside FilePath.
             // calibSensorDistort is passed by ref and comes back holding the computed values.
             CalibManager.Instance.calib_sensor_distort(calibTabImages.ToArray(),uiData.Id,4, Path.Combine(UIData.FilePath, "caltab_120mm.descr"), ref calibSensorDistort);
+            foreach (var locked in lockedBitmaps)
+            {
+                locked.Key.UnlockBits(locked.Value);
+                locked.Key.Dispose();
+            }
 
             // The results overwrite what the operator entered. Cx and Cy come back from the
             // calibration rather than from the truncated inputs.

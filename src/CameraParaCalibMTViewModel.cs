@@ -100,7 +100,7 @@ namespace ZalmeFen.Controls.SystemCalib
             // The camera key is the connect ID, or the camera extend Id when _useCameraExtendId is
             // set. This matches the rule in InitData so that the lookups below find the entries
             // created there.
-            string id = ((CameraPO)selectedHardwareDevice.Camera.Camera.ConnectId).ID;
+            string id = ((CameraPO)selectedHardwareDevice.Camera.Camera?.ConnectId)?.ID;
             if (_useCameraExtendId)
             {
                 id = selectedHardwareDevice.Camera.Id;
@@ -202,7 +202,7 @@ namespace ZalmeFen.Controls.SystemCalib
             foreach (var item in p_devices)
             {
                 MwCameraExtend cameraEx = item.Camera;
-                string cameraId = ((CameraPO)cameraEx.Camera.ConnectId).ID;
+                string cameraId = ((CameraPO)cameraEx.Camera?.ConnectId)?.ID;
                 if (_useCameraExtendId)
                 {
                     cameraId = cameraEx.Id;
@@ -320,7 +320,7 @@ namespace ZalmeFen.Controls.SystemCalib
                         // Both moves are started with false before anything waits, so the axes
                         // travel together. WaitStop then blocks until both have stopped.
                         MortorMotion.SafeAbsoluteMove(AxisX, SelectedSingleUIData.XDirSpace.Value + AxisX.GetPositionImmediate(), false);
-                        MortorMotion.SafeAbsoluteMove(AxisY, SelectedSingleUIData.XDirSpace.Value + AxisY.GetPositionImmediate(), false);
+                        MortorMotion.SafeAbsoluteMove(AxisY, SelectedSingleUIData.YDirSpace.Value + AxisY.GetPositionImmediate(), false);
                         SystemCallHelper.WaitStop(AxisX, AxisY);
                     }
                 , IsEnabled);
@@ -337,8 +337,13 @@ namespace ZalmeFen.Controls.SystemCalib
             {
                 return new DelegateCommand(() =>
                 {
-                    // As with the angle fit, every row needs both points. There is no catch here,
-                    // so an exception propagates out of the command.
+                    // As with the angle fit, every row needs both points, so a row still waiting
+                    // for its end capture stops the calculation with a message.
+                    if (VisionCalibPiexlItems.Any(p => p.EndPoint == null))
+                    {
+                        MessageBox.Show("计算像素精度失败");
+                        return;
+                    }
                     int count = VisionCalibPiexlItems.Count;
                     MWCalibDataStruct.MwPoint[] pixelsFrom = new MWCalibDataStruct.MwPoint[count];
                     MWCalibDataStruct.MwPoint[] pixelsTo = new MWCalibDataStruct.MwPoint[count];
@@ -366,7 +371,7 @@ namespace ZalmeFen.Controls.SystemCalib
                     }
                     else
                     {
-                        MessageBox.Show("计算角度失败");
+                        MessageBox.Show("计算像素精度失败");
                     }
 
                 }, IsEnabled);
@@ -407,9 +412,9 @@ namespace ZalmeFen.Controls.SystemCalib
                     // Only the first region is used. Its centre and size are turned into corners.
                     // For example, centre (100, 50) with width 40 and height 20 gives left 80, top
                     // 40, right 120, bottom 60, passed to Rectangle1 as top, left, bottom, right.
-                    // With no region, the rectangle stays null.
+                    // With no rectangle region, the rectangle stays null.
                     Rectangle1 rectangle = null;
-                    if (Regions != null && Regions.Count > 0)
+                    if (Regions != null && Regions.Count > 0 && Regions[0].Region is RectRegion)
                     {
                         var rectReg = Regions[0].Region as RectRegion;
                         double rectLeft = rectReg.CenterPoint.X - rectReg.Width / 2;
@@ -473,7 +478,11 @@ namespace ZalmeFen.Controls.SystemCalib
                             , MessageBoxImage.Information);
                         return;
                     }
-                    SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == selectedHardwareDevice.Camera.Id);
+                    // The records are keyed as in SelectedHardwareChange; InitData adds back a blank
+                    // record for a camera that the file does not hold.
+                    string id = _useCameraExtendId ? selectedHardwareDevice.Camera.Id : ((CameraPO)selectedHardwareDevice.Camera.Camera.ConnectId).ID;
+                    InitData(uiData, HardwareDevices);
+                    SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == id);
                     taskState.Extend.Parameter = selectedSingleUIData;
                     // This check runs after the selection and the task state have been updated, so
                     // they stay updated even when the message is shown.
@@ -556,7 +565,7 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             // This uses the same region-to-corner conversion as IdentifyAlignCenterCmd.
             Rectangle1 rectangle = null;
-            if (Regions != null && Regions.Count > 0)
+            if (Regions != null && Regions.Count > 0 && Regions[0].Region is RectRegion)
             {
                 var rectReg = Regions[0].Region as RectRegion;
                 double rectLeft = rectReg.CenterPoint.X - rectReg.Width / 2;

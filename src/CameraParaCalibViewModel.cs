@@ -177,9 +177,9 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         protected override void SelectedHardwareChange()
         {
-            // The connection ID is read first for every device, so ConnectId must be a CameraPO
-            // even when the extended Id is used instead.
-            var id = ((selectedHardwareDevice.Camera.Camera.ConnectId as CameraPO)).ID;
+            // The connection ID is read first; a wrapper without a camera gives null there and
+            // is keyed by its extended Id only.
+            var id = ((selectedHardwareDevice.Camera.Camera?.ConnectId as CameraPO))?.ID;
             if (_useCameraExtendId)
             {
                 id = selectedHardwareDevice.Camera.Id;
@@ -270,7 +270,7 @@ namespace ZalmeFen.Controls.SystemCalib
             foreach (var hardWare in p_devices)
             {
                 var mwCameraExtend = hardWare.Camera;
-                var cameraId = (mwCameraExtend.Camera.ConnectId as CameraPO).ID;
+                var cameraId = (mwCameraExtend.Camera?.ConnectId as CameraPO)?.ID;
                 if (_useCameraExtendId)
                 {
                     cameraId = mwCameraExtend.Id;
@@ -279,8 +279,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 CameraParamDataItem data = new CameraParamDataItem();
                 data.Id = cameraId;
                 data.Name = mwCameraExtend.Name;
-                // This check comes after Camera.ConnectId has already been read above, so a null
-                // Camera fails earlier.
+                // A wrapper without a camera keeps the image size at 0.
                 if (mwCameraExtend.Camera != null)
                 {
                     var po = mwCameraExtend.Camera.ConnectId as CameraPO;
@@ -544,11 +543,11 @@ namespace ZalmeFen.Controls.SystemCalib
                     }
                     else
                     {
-                        // This lookup always uses the wrapper Id, unlike SelectedHardwareChange,
-                        // so it finds the record only when extended IDs are on or the two IDs
-                        // agree; otherwise SelectedSingleUIData becomes null and isDataNull
-                        // throws.
-                        SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == selectedHardwareDevice.Camera.Id);
+                        // The key is the one SelectedHardwareChange uses; InitData adds back a
+                        // blank record for a camera that the file does not hold.
+                        var id = _useCameraExtendId ? selectedHardwareDevice.Camera.Id : (selectedHardwareDevice.Camera.Camera.ConnectId as CameraPO).ID;
+                        InitData(uiData, HardwareDevices);
+                        SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == id);
                         // The task state holds its own reference to the parameter record, so after
                         // Read replaces the records it has to be pointed at the new one, or the
                         // tasks would keep writing into the old object.

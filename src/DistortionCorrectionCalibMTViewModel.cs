@@ -183,7 +183,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 foreach (var d in p_devices)
                 {
                     ZalmeFen.ManagerService.MwCameraExtend cameraExtend = d.Camera;
-                    var cpo = cameraExtend.Camera.ConnectId as CameraPO;
+                    var cpo = cameraExtend.Camera?.ConnectId as CameraPO;
                     DistortionCorrectionDataItem newItem = null;
 
                     newItem = uiData.Datas.Find(w => w.Id == cameraExtend.Id);
@@ -500,7 +500,9 @@ namespace ZalmeFen.Controls.SystemCalib
                         {
                             // The item is selected again after Read, and the task state is pointed
                             // at it, so later tasks use the reloaded item and not the one held
-                            // before. This throws if two items share the camera Id.
+                            // before. InitData adds back a blank item for a camera that the file
+                            // does not hold. This throws if two items share the camera Id.
+                            InitData(uiData, HardwareDevices);
                             SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == selectedHardwareDevice.Camera.Id);
                             taskState.Extend = SelectedSingleUIData;
                             // A missing item and an item whose data is empty get the same message.

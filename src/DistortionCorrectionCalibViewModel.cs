@@ -165,9 +165,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 foreach (var d in p_devices)
                 {
                     MwCameraExtend camExt = d.Camera;
-                    // Like line 196, this dereferences camExt.Camera before the null check at line
-                    // 169.
-                    CameraPO p = camExt.Camera.ConnectId as CameraPO;
+                    CameraPO p = camExt.Camera?.ConnectId as CameraPO;
                     DistortionCorrectionDataItem uidata = null;
                     uidata = uiData.Datas.Find(w => w.Id == camExt.Id);
                     if (uidata != null)
@@ -444,8 +442,9 @@ namespace ZalmeFen.Controls.SystemCalib
                     }
                     else
                     {
-                        // SingleOrDefault returns null if the file has no item for the current
-                        // camera, and line 396 then dereferences it.
+                        // InitData adds back a blank item for a camera that the file does not
+                        // hold, so the lookup always finds one.
+                        InitData(uiData, HardwareDevices);
                         SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == selectedHardwareDevice.Camera.Id);
                         taskState.Extend = SelectedSingleUIData;
                         if (SelectedSingleUIData.isDataNull()) { ZallavoControl.Controls.MessageBox.Show("没有数据", "", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.None); }

@@ -90,7 +90,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             // Only the first drawn region is used, and only when it is a RectRegion. The centre
             // and size become top, left, bottom and right, so a 100x40 box centred at (200,120)
             // gives (100,150,140,250).
-            if (s.Regions != null && s.Regions.Count > 0)
+            if (s.Regions != null && s.Regions.Count > 0 && s.Regions[0].Region is RectRegion)
             {
                 RectRegion rectRegion = s.Regions[0].Region as RectRegion;
 
@@ -157,22 +157,29 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     }
                     else
                     {
+                        SystemCallHelper.DisposeImage(imageData, img);
                         SystemCallHelper.MessageBox(LangGet.GetMessage("MatchingFailed"), workerDispatcher);
                         return;
                     }
                 }
                 else
                 {
+                    SystemCallHelper.DisposeImage(imageData, img);
                     SystemCallHelper.MessageBox(LangGet.GetMessage("MatchingFailed"), workerDispatcher);
                     return;
                 }
             }
             else
             {
-                // The circle centre is searched inside the drawn rectangle when there is one. The
-                // success of this call is not checked, so a failed find still goes on to the move.
-                ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out SemiParams.Point center1, 0, rect);
+                // The circle centre is searched inside the drawn rectangle when there is one. A
+                // failed find stops the run before the move.
+                bool found = ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out SemiParams.Point center1, 0, rect);
                 SystemCallHelper.DisposeImage(imageData, img);
+                if (!found)
+                {
+                    SystemCallHelper.MessageBox(LangGet.GetMessage("SystemCallHelperFailedToCaptureTheCenterOfTheCircle"), workerDispatcher);
+                    return;
+                }
                 MortorMotion.SafeRelativeMove(s.AxisX, step, false);
                 SystemCallHelper.WaitStop(s.AxisX);
                 Thread.Sleep(500);
@@ -184,10 +191,15 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 }
                 SystemCallHelper.SaveImage(imageData, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images", DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".bmp"));
                 img = SystemCallHelper.GetImageHandle(imageData);
-                ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out SemiParams.Point center2, 0, rect);
+                found = ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out SemiParams.Point center2, 0, rect);
                 int imgWidth = (int)imageData.Width;
                 int imgHeight = (int)imageData.Height;
                 SystemCallHelper.DisposeImage(imageData, img);
+                if (!found)
+                {
+                    SystemCallHelper.MessageBox(LangGet.GetMessage("SystemCallHelperFailedToCaptureTheCenterOfTheCircle"), workerDispatcher);
+                    return;
+                }
                 s.Extend.SensorPix.Width = imgWidth;
                 s.Extend.SensorPix.Height = imgHeight;
                 double ret1 = 0;

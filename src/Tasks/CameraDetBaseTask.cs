@@ -64,7 +64,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             }
 
             Rectangle1 rect = null;
-            if (s.Regions != null && s.Regions.Count > 0)
+            if (s.Regions != null && s.Regions.Count > 0 && s.Regions[0].Region is ControlCanvas.Model.RectRegion)
             {
                 var rectRegion = s.Regions[0].Region as ControlCanvas.Model.RectRegion;
                 var left = rectRegion.CenterPoint.X - rectRegion.Width / 2;
@@ -127,21 +127,28 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     }
                     else
                     {
+                        SystemCallHelper.DisposeImage(imageData, img);
                         SystemCallHelper.MessageBox(LangGet.GetMessage("MatchingFailed"), workerDispatcher);
                         return;
                     }
                 }
                 else
                 {
+                    SystemCallHelper.DisposeImage(imageData, img);
                     SystemCallHelper.MessageBox(LangGet.GetMessage("MatchingFailed"), workerDispatcher);
                     return;
                 }
             }
             else
             {
-                // The result of the circle find is not checked here.
-                ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out Point center1, 0, rect);
+                // A failed circle find stops the run before the move.
+                bool found = ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out Point center1, 0, rect);
                 SystemCallHelper.DisposeImage(imageData, img);
+                if (!found)
+                {
+                    SystemCallHelper.MessageBox(LangGet.GetMessage("SystemCallHelperFailedToCaptureTheCenterOfTheCircle"), workerDispatcher);
+                    return;
+                }
                 var sPoint = new Point();
                 sPoint.X = xAxis.State.ActualPos;
                 sPoint.Y = yAxis.State.ActualPos;
@@ -154,8 +161,13 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     return;
                 }
                 img = SystemCallHelper.GetImageHandle(imageData);
-                ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out Point center2, 0, rect);
+                found = ZalsaLiaHelper.Instance.CaptureCircleCenter(para.Id, imageData.Width, imageData.Height, img, out Point center2, 0, rect);
                 SystemCallHelper.DisposeImage(imageData, img);
+                if (!found)
+                {
+                    SystemCallHelper.MessageBox(LangGet.GetMessage("SystemCallHelperFailedToCaptureTheCenterOfTheCircle"), workerDispatcher);
+                    return;
+                }
                 var ePoint = new Point();
                 ePoint.X = xAxis.State.ActualPos;
                 ePoint.Y = yAxis.State.ActualPos;

@@ -41,8 +41,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             CameraParamDataItem para = s.Extend.Parameter;
             MwCameraExtend cameraWrapper = s.CameraWrapper;
             MwCamera camera = cameraWrapper.Camera;
-            // Camera is read without a null check, unlike CameraAngleTask.Check.
-            if (!camera.IsGrabbing)
+            if (camera == null || !camera.IsGrabbing)
             {
                 MessageBox.Show(LangGet.GetMessage("CameraIdentifyAlignCenterTaskStartCollection"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.None);
                 return false;
@@ -64,7 +63,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
         {
             var s = state as TaskRunState<CameraParaObj>;
             Rectangle1 rect = null;
-            if (s.Regions != null && s.Regions.Count > 0)
+            if (s.Regions != null && s.Regions.Count > 0 && s.Regions[0].Region is ControlCanvas.Model.RectRegion)
             {
                 var rectRegion = s.Regions[0].Region as ControlCanvas.Model.RectRegion;
 

@@ -18,8 +18,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var selectedSingleUIData = taskRunState.Extend;
             var wrapper = taskRunState.CameraWrapper;
             var camera = wrapper.Camera;
-            // Camera is not null-checked here, unlike the other tasks.
-            if (!camera.IsGrabbing)
+            if (camera == null || !camera.IsGrabbing)
             {
                 MessageBox.Show(LangGet.GetMessage("CameraIdentifyAlignCenterTaskStartCollection"));
                 return false;
@@ -32,10 +31,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             string errInfo;
             var taskRunState = state as TaskRunState<DistortionCorrectionDataItem>;
 
-            // Without a drawn region the search runs with r1 left null; only the first region is
+            // Without a drawn rectangle the search runs with r1 left null; only the first region is
             // used.
             SemiconductorVisionAlgorithm.SemiParams.Rectangle1 r1 = null;
-            if (taskRunState.Regions != null && taskRunState.Regions.Count > 0)
+            if (taskRunState.Regions != null && taskRunState.Regions.Count > 0 && taskRunState.Regions[0].Region is RectRegion)
             {
                 var shapeRect = taskRunState.Regions[0].Region as RectRegion;
 

@@ -48,9 +48,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             }
             // Step must also be non-zero, because a zero spacing would put every real grid point
             // in one place.
-            if (selectedSingleUIData.Rows == null || selectedSingleUIData.Columns == null || selectedSingleUIData.Step == null || selectedSingleUIData.Step == 0)
+            if (selectedSingleUIData.Rows == null || selectedSingleUIData.Columns == null || selectedSingleUIData.Step == null || selectedSingleUIData.Step == 0
+                || selectedSingleUIData.StartRealX == null || selectedSingleUIData.StartRealY == null)
             {
-                MessageBox.Show("行数 列数 圆间隔  没有设置正确");
+                MessageBox.Show("行数 列数 圆间隔 起始坐标 没有设置正确");
                 return false;
             }
 
@@ -73,8 +74,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 return false;
             }
 
-            // The .Value reads throw if StartRealX or StartRealY is null, since the check above
-            // does not cover them.
             ZalsaLiaHelper.Instance.SortRealPts(
                 selectedSingleUIData.StartRealX.Value,
                 selectedSingleUIData.StartRealY.Value,
@@ -173,21 +172,29 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 realMwPoint[i] = new MwPoint(listRealPts[i].X, listRealPts[i].Y);
             }
 
-            // int.Parse throws if DistortionType is not an integer string. The lens model must be
-            // set before Calculatelens runs.
-            MWCalib.Manager.CalibManager.Instance.SetCamLens(cameraWrapper.Id, int.Parse(currentSingleData.Extend.DistortionType));
-            calibResult = ZalsaLiaHelper.Instance
-                .Calculatelens(cameraWrapper.Id, sortedMwPoint, realMwPoint, out double rms);
-            // Calibration data is saved even when calibResult is false.
-            ZalsaLiaHelper.Instance.SaveCalibData();
-
-            workerDispatcher.Invoke(() =>
+            // The lens is computed, and so replaced, only when calibration was chosen.
+            if (selectedSingleUIData.IsCalib)
             {
-                // Rounds the RMS to four decimal places before it is shown. For example, 0.123456
-                // becomes 0.1235.
-                string str = rms.ToString("0.####");
-                selectedSingleUIData.Rms = Convert.ToDouble(str);
-            });
+                // int.Parse throws if DistortionType is not an integer string. The lens model must
+                // be set before Calculatelens runs.
+                MWCalib.Manager.CalibManager.Instance.SetCamLens(cameraWrapper.Id, int.Parse(currentSingleData.Extend.DistortionType));
+                calibResult = ZalsaLiaHelper.Instance
+                    .Calculatelens(cameraWrapper.Id, sortedMwPoint, realMwPoint, out double rms);
+                // Calibration data is saved only when the calculation succeeded, so a failed one
+                // leaves the saved calibration as it was.
+                if (calibResult)
+                {
+                    ZalsaLiaHelper.Instance.SaveCalibData();
+                }
+
+                workerDispatcher.Invoke(() =>
+                {
+                    // Rounds the RMS to four decimal places before it is shown. For example,
+                    // 0.123456 becomes 0.1235.
+                    string str = rms.ToString("0.####");
+                    selectedSingleUIData.Rms = Convert.ToDouble(str);
+                });
+            }
 
             bool verifyResult = false;
 
@@ -234,7 +241,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     }
                     else
                     {
-                        MessageBox.Show($"{str1}失败");
+                        MessageBox.Show("标定失败");
                     }
                 }
                 else if (selectedSingleUIData.IsVerify)
@@ -246,7 +253,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     }
                     else
                     {
-                        MessageBox.Show($"{str1}失败");
+                        MessageBox.Show("验证失败");
                     }
                 }
             });

@@ -14,7 +14,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 {
     /// <summary>
     /// Calibration task that switches the camera to software trigger to take one frame. Do runs
-    /// both calibration and verification.
+    /// calibration, verification or both, as chosen.
     /// </summary>
     public class DistortionCorrectionCalibTask : DelegateBase
     {
@@ -44,9 +44,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
             // Step must be non-zero, because a zero spacing would collapse the real grid to one
             // point.
-            if (selectedSingleUIData.Rows == null || selectedSingleUIData.Columns == null || selectedSingleUIData.Step == null || selectedSingleUIData.Step == 0)
+            if (selectedSingleUIData.Rows == null || selectedSingleUIData.Columns == null || selectedSingleUIData.Step == null || selectedSingleUIData.Step == 0
+                || selectedSingleUIData.StartRealX == null || selectedSingleUIData.StartRealY == null)
             {
-                MessageBox.Show("行数 列数 圆间隔  没有设置正确");
+                MessageBox.Show("行数 列数 圆间隔 起始坐标 没有设置正确");
                 return false;
             }
 
@@ -70,8 +71,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
 
 
-            // StartRealX and StartRealY are read with .Value and are not null-checked above, so a
-            // null there throws.
             ZalsaLiaHelper.Instance.SortRealPts(
                 selectedSingleUIData.StartRealX.Value, 
                 selectedSingleUIData.StartRealY.Value, 
@@ -158,20 +157,24 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var selectedSingleUIData = currentSingleData.Extend;
 
             var calibResult = false;
-            // The sorted lists are passed unchanged, so pixel points stay in (row, column) order.
-            calibResult = ZalsaLiaHelper.Instance
-                .calculate_lens_distort(cameraWrapper.Id, listSortedPixelPts.ToArray(), listRealPts.ToArray(), out double rms);
-
-            workerDispatcher.Invoke(() =>
+            // The lens is computed, and so replaced, only when calibration was chosen. The sorted
+            // lists are passed unchanged, so pixel points stay in (row, column) order.
+            if (selectedSingleUIData.IsCalib)
             {
-                string str = rms.ToString("0.####");
-                selectedSingleUIData.Rms = Convert.ToDouble(str);
-            });
+                calibResult = ZalsaLiaHelper.Instance
+                    .calculate_lens_distort(cameraWrapper.Id, listSortedPixelPts.ToArray(), listRealPts.ToArray(), out double rms);
+
+                workerDispatcher.Invoke(() =>
+                {
+                    string str = rms.ToString("0.####");
+                    selectedSingleUIData.Rms = Convert.ToDouble(str);
+                });
+            }
 
             bool verifyResult = false;
+            if (selectedSingleUIData.IsVerify)
             {
-                // Verification runs even when only calibration was chosen, and even if calibration
-                // failed.
+                // Verification runs only when it was chosen, and then even if calibration failed.
                 verifyResult = ZalsaLiaHelper.Instance
                     .verify_lens_distort(cameraWrapper.Id, UIDataManager.CalibDataDir, listSortedPixelPts.ToArray(), listRealPts.ToArray());
             }
@@ -220,7 +223,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     }
                     else
                     {
-                        MessageBox.Show($"{str1}失败");
+                        MessageBox.Show("标定失败");
                     }
                 }
                 else if (selectedSingleUIData.IsVerify)
@@ -232,7 +235,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     }
                     else
                     {
-                        MessageBox.Show($"{str1}失败");
+                        MessageBox.Show("验证失败");
                     }
                 }
             });
