@@ -68,8 +68,7 @@ namespace ZalmeFen.Controls.SystemCalib
             _camerabigVision = TaskManager.Instance.GetIntance(typeof(CameraRelationVisionBigTask));
             _camerasmallVision = TaskManager.Instance.GetIntance(typeof(CameraRelationVisionSmallTask));
             _cameraDiff = TaskManager.Instance.GetIntance(typeof(CameraRelationCaculateDiffTask));
-            // This constructor also resolves the move-to-point task; the other leaves
-            // _movePosition null, so AxisPosVerify fails there.
+            // Both constructors resolve the move-to-point task used by AxisPosVerify.
             _movePosition = TaskManager.Instance.GetIntance(typeof(MoveToPoint));   
             // HardwareDevices[0] throws on an empty device list.
             IsValidationEnabled = this.HardwareDevices[0] == this.SelectedHardwareDevice && IsEnabled();
@@ -103,6 +102,7 @@ namespace ZalmeFen.Controls.SystemCalib
             _camerabigVision = TaskManager.Instance.GetIntance(typeof(CameraRelationVisionBigTask));
             _camerasmallVision = TaskManager.Instance.GetIntance(typeof(CameraRelationVisionSmallTask));
             _cameraDiff = TaskManager.Instance.GetIntance(typeof(CameraRelationCaculateDiffTask));
+            _movePosition = TaskManager.Instance.GetIntance(typeof(MoveToPoint));
             IsValidationEnabled = this.HardwareDevices[0] == this.SelectedHardwareDevice && IsEnabled();
         }
 
@@ -236,7 +236,9 @@ namespace ZalmeFen.Controls.SystemCalib
             SelectedSingleUIData.AxisPosYReal = null;
             SelectedSingleUIData.PixPoint = null;
             // The X/Y position pairs of the task's own item copies are cleared as well, so a later
-            // task run does not reuse old points.
+            // task run does not reuse old points. After Caculate, Parameters is uiData itself,
+            // whose other cameras' points are kept.
+            if (taskState.Extend.Parameters != uiData)
             for (int i = 0; i < taskState.Extend.Parameters.Datas.Count; i++)
             {
                 taskState.Extend.Parameters.Datas[i].AxisPosX = null;
@@ -254,7 +256,7 @@ namespace ZalmeFen.Controls.SystemCalib
             }
             // The stored relation matrix for this camera is cleared from the calibration directory
             // along with the recorded points.
-            if (selectedHardwareDevice!=null&&selectedHardwareDevice.Camera!=null)
+            if (selectedHardwareDevice!=null&&selectedHardwareDevice.Camera!=null&&selectedHardwareDevice.Camera.Camera!=null)
             ZalsaLiaHelper.Instance.clearCameraRelationMatrix((selectedHardwareDevice.Camera.Camera.ConnectId as CameraPO).ID, UIDataManager.CalibDataDir);
         }
 
@@ -563,8 +565,10 @@ namespace ZalmeFen.Controls.SystemCalib
                     }
                     else
                     {
-                        // SingleOrDefault gives null when no item matches and throws on duplicate
-                        // Ids; a null result then fails on isDataNull.
+                        // Entries for devices the file lacks are added again, as in the constructor,
+                        // so the selected camera always has one. SingleOrDefault throws on
+                        // duplicate Ids.
+                        InitData(UIData, HardwareDevices);
                         SelectedSingleUIData = UIData.Datas.SingleOrDefault(p => p.Id == selectedHardwareDevice.Camera.Id);
                         taskState.Extend.Parameter = SelectedSingleUIData;
                         if (SelectedSingleUIData.isDataNull())

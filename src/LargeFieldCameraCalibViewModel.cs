@@ -39,6 +39,7 @@ namespace ZalmeFen.Controls.SystemCalib
         private IRunDelegate _movePosition;
         private IRunDelegate _largeFieldVision;
         string smallCameraId;
+        List<HardwareDevice> devices;
 
         public LargeFieldCameraCalibViewModel(bool isFine, List<HardwareDevice> p_devices, int systemCalibIndex, IAxis p_axisX, IAxis p_axisY, IAxis p_axisZ, IAxis p_axisRotate, IParamList plist) : base(plist)
         {
@@ -73,6 +74,7 @@ namespace ZalmeFen.Controls.SystemCalib
             // InitData runs before HardwareDevices is assigned and trimmed. That way every passed
             // device, including the one at systemCalibIndex, gets a data entry.
             InitData(UIData, p_devices);
+            devices = new List<HardwareDevice>(p_devices);
             HardwareDevices = new List<HardwareDevice>();
             // HardwareDevices is the same list the caller passed in. The RemoveAt below therefore
             // also changes the caller's list.
@@ -419,13 +421,13 @@ namespace ZalmeFen.Controls.SystemCalib
                 return new DelegateCommand(() =>
                 {
                     // Read fills the current object. If nothing is loaded, the default entries are
-                    // rebuilt from the devices. Otherwise the property is reassigned so the view
-                    // gets a change notice.
+                    // rebuilt from all the devices passed in, the calibrated one included.
+                    // Otherwise the property is reassigned so the view gets a change notice.
                     uiData.Read();
                     if (uiData.Datas == null || uiData.Datas.Count == 0)
                     {
                         MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibViewModelNoData"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                        InitData(UIData, HardwareDevices);
+                        InitData(UIData, devices);
                     }
                     else
                     {
@@ -647,7 +649,10 @@ namespace ZalmeFen.Controls.SystemCalib
                 ImageSource = UpdateBitmap(managedArray, outimage.Width, outimage.Height, cameraData.Bit);
                 MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibViewModelCollectionSuccessfully"), "", "", MessageBoxButton.OK, MessageBoxImage.None);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
             finally
             {
                 if (cvImage.Ptr!=null) Marshal.FreeHGlobal(cvImage.Ptr);
@@ -752,9 +757,10 @@ namespace ZalmeFen.Controls.SystemCalib
                     UIData.Datas[0].Point5Y = y;
 
                 }
-                else if (y > x)
+                // The image diagonals split the rest: x is scaled by the width and y by the height.
+                else if (y * width > x * height)
                 {
-                    if (width - x < y)
+                    if ((width - x) * height < y * width)
                     {
                         UIData.Datas[0].Point3X = x;
                         UIData.Datas[0].Point3Y = y;
@@ -767,7 +773,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 }
                 else
                 {
-                    if (height - y < x)
+                    if ((height - y) * width < x * height)
                     {
                         UIData.Datas[0].Point2X = x;
                         UIData.Datas[0].Point2Y = y;
@@ -784,8 +790,12 @@ namespace ZalmeFen.Controls.SystemCalib
 
         public void MoveToVerifyCamTask()
         {
-            // The verify target must already hold values from CalibVerifyRulerPosTask. The casts
-            // throw on null.
+            // The verify target must already hold values from CalibVerifyRulerPosTask.
+            if (!UIData.VerifyCamX.HasValue || !UIData.VerifyCamY.HasValue)
+            {
+                MessageBox.Show(LangGet.GetMessage("MoveToPointThePointPositionMustBeDetermined"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
             taskState.PixX = (double)UIData.VerifyCamX;
             taskState.PixY = (double)UIData.VerifyCamY;
             Task task = BtnEnabled(() => { return TaskManager.Instance.AsyncStart(_movePosition, taskState); });

@@ -233,9 +233,13 @@ namespace ZalmeFen.Controls.SystemCalib
                         rel.Add(p10);
 
                         double[] matrix4;
-                        // The result flag is not checked, so the matrix is saved even when
-                        // calibration reports failure.
+                        // A failed calibration saves nothing, so the camera's stored matrix stays.
                         bool CalibSesult =ZalsaLiaHelper.Instance.CalibCameraRelation (src, rel, out matrix4);
+                        if (!CalibSesult)
+                        {
+                            MessageBox.Show(LangGet.GetMessage("LargeFieldLinkerCalibViewModelCalculationFailure"), " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            return;
+                        }
                         // The matrix is stored under the camera Id copied in the constructor, so
                         // each camera keeps its own transform file in the calibration data
                         // directory.

@@ -57,7 +57,7 @@ namespace ZalmeFen.Controls.SystemCalib
         public static bool SaveImage(CameraData cameraData, string fileName)
         {
             var dir = Path.GetDirectoryName(fileName);
-            if (!Directory.Exists(dir))
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }
@@ -245,12 +245,15 @@ namespace ZalmeFen.Controls.SystemCalib
                 // Reads the stage position after the capture and pairs it with the pixel point, so
                 // the conversion uses the stage position the image was taken at.
                 result = SemiconductorVisionAlgorithm.SemiCalib.CalibManager.Instance.get_real_by_pixel(cameraId, ByTech.E_PFMethod, ruler, pixelPoint, out Point realPoint);
+                // A failed conversion leaves no target, so the stage stays where it is.
+                if (!result)
+                {
+                    continue;
+                }
                 MortorMotion.SafeAbsoluteMove(axisX, realPoint.X);
                 MortorMotion.SafeAbsoluteMove(axisY, realPoint.Y);
                 WaitStop(axisX);
                 WaitStop(axisY);
-                // The stage moves even when the conversion fails, so the success check comes only
-                // after the move.
                 if (result && Math.Abs(realPoint.X - ruler.X) < threshold && Math.Abs(realPoint.Y - ruler.Y) < threshold)
                 {
                     errorInfo = string.Empty;
@@ -301,6 +304,10 @@ namespace ZalmeFen.Controls.SystemCalib
                         ruler, pixelPoint, out var realPoint);
                 // The ruler-based result is computed and not used.
                 SemiconductorVisionAlgorithm.SemiCalib.CalibManager.Instance.get_real_by_ruler(bigId, SmallID, ruler, pixelPoint, out var value);
+                if (!result)
+                {
+                    continue;
+                }
                 MortorMotion.SafeAbsoluteMove(axisX, realPoint.X);
                 MortorMotion.SafeAbsoluteMove(axisY, realPoint.Y);
                 WaitStop(axisX);
@@ -354,6 +361,10 @@ namespace ZalmeFen.Controls.SystemCalib
                 var pixelPoint = new Point(piexlPoint.X, piexlPoint.Y);
                 var ruler = new Point(axisX.State.ActualPos, axisY.State.ActualPos);
                 result = SemiconductorVisionAlgorithm.SemiCalib.CalibManager.Instance.get_real_by_pixel(cameraId, ByTech.E_PFMethod, ruler, pixelPoint, out Point realPoint, isDistortion);
+                if (!result)
+                {
+                    continue;
+                }
                 if (isDistortion)
                 {
                     MortorMotion.SafeAbsoluteMove(axisX, realPoint.X + ruler.X);
@@ -419,6 +430,10 @@ namespace ZalmeFen.Controls.SystemCalib
                 var pixelPoint = new Point(point[0].X, point[0].Y);
                 var ruler = new Point(axisX.State.ActualPos, axisY.State.ActualPos);
                 ret = SemiconductorVisionAlgorithm.SemiCalib.CalibManager.Instance.get_real_by_pixel(cameraId, ByTech.E_PFMethod, ruler, pixelPoint, out var realPoint, isDistortion);
+                if (!ret)
+                {
+                    continue;
+                }
                 if (isDistortion)
                 {
                     MortorMotion.SafeAbsoluteMove(axisX, realPoint.X + ruler.X);
@@ -482,6 +497,10 @@ namespace ZalmeFen.Controls.SystemCalib
                         ByTech.E_PFMethod,
                         ruler, pixelPoint, out var realPoint);
                 SemiconductorVisionAlgorithm.SemiCalib.CalibManager.Instance.get_real_by_ruler(bigId, SmallID, ruler, pixelPoint, out var value);
+                if (!result)
+                {
+                    continue;
+                }
                 MortorMotion.SafeAbsoluteMove(axisX, realPoint.X);
                 MortorMotion.SafeAbsoluteMove(axisY, realPoint.Y);
                 WaitStop(axisX);
@@ -537,8 +556,7 @@ namespace ZalmeFen.Controls.SystemCalib
         }
 
         /// <summary>
-        /// point[0] is read even when matching fails, so a failed match can throw here if the point
-        /// array is empty or null.
+        /// pointCenter is the first match, and null when the snap or the match fails.
         /// </summary>
         public static bool FindTemplateCenter(MwCameraExtend camera, string tempaltePath, out string errorInfo, out Point pointCenter, Rectangle1 rectangle = null)
         {
@@ -571,7 +589,7 @@ namespace ZalmeFen.Controls.SystemCalib
             {
                 errorInfo = LangGet.GetMessage("MatchingFailed");
             }
-            pointCenter = point[0];
+            pointCenter = ret ? point[0] : null;
             return ret;
         }
 
@@ -609,6 +627,10 @@ namespace ZalmeFen.Controls.SystemCalib
                 var ruler = new Point(axisX.GetPositionImmediate(),axisY.GetPositionImmediate());
                 result = MWCalib.Manager.CalibManager.Instance.GetRuler(cameraId, ConvertPointToMwPoint(ruler),
                     ConvertPointToMwPoint(new Point(piexlPoint.Y, piexlPoint.X)), out var rulerPoint);
+                if (!result)
+                {
+                    continue;
+                }
                 MortorMotion.SafeAbsoluteMove(axisX, rulerPoint.X);
                 MortorMotion.SafeAbsoluteMove(axisY, rulerPoint.Y);
                 // Waits for both axes together, then a second settle time before the next snap.
@@ -698,11 +720,15 @@ namespace ZalmeFen.Controls.SystemCalib
             errorInfo = string.Empty;
 
             // Moves the stage so the detected circle lands where the calibration says it should;
-            // returns true after the move whether or not the conversion succeeded.
+            // a failed conversion moves nothing and returns false.
             if (GetCircleCenter(camera, rectangle, out errorInfo, out var point))
             {
                 var xy = new MWCalibDataStruct.MwPoint(axisX.GetPositionImmediate(), axisY.GetPositionImmediate());
-                MWCalib.Manager.CalibManager.Instance.GetRuler(camera.Id, xy, ConvertPointToMwPoint(new Point(point.Y, point.X)), out var MwPoint);
+                if (!MWCalib.Manager.CalibManager.Instance.GetRuler(camera.Id, xy, ConvertPointToMwPoint(new Point(point.Y, point.X)), out var MwPoint))
+                {
+                    errorInfo = LangGet.GetMessage("SystemCallHelperMarkFailedMoveToImageCenter");
+                    return false;
+                }
                 MortorMotion.SafeAbsoluteMove(axisX, MwPoint.X);
                 MortorMotion.SafeAbsoluteMove(axisY, MwPoint.Y);
                 WaitStop(axisX, axisY);

@@ -100,6 +100,17 @@ namespace SystemCalib.Tests
         }
 
         [Fact]
+        public void Verify_FailsWithoutMovingWhenTheCameraIsNotCalibrated()
+        {
+            var machine = new Machine();
+            var camera = machine.Camera();
+            machine.MoveTo(10.1, 10.2);
+            Assert.False(SystemCallHelper.VerifyCalibResult(camera, machine.X, machine.Y, null, out var error));
+            Assert.Equal("SystemCallHelperMarkFailedMoveToImageCenter", error);
+            Assert.Equal(10.1, machine.X.State.ActualPos);
+        }
+
+        [Fact]
         public void FindingAMark_FailsWhenTheCameraDoesNotGrabOrNoMarkIsInView()
         {
             var machine = new Machine();

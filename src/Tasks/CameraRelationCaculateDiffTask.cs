@@ -113,7 +113,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             // calculation.
             if (ptDest0.Count == 2 || ptSrc0.Count == 2)
             {
-                MessageBox.Show("请勿设置为两个点", "", "提示");
+                workerDispatcher.Invoke(() => MessageBox.Show("请勿设置为两个点", "", "提示"));
                 return;
             }
             var result = ZalsaLiaHelper.Instance.CalibCameraRelation(ptDest0, ptSrc0, out relationMatrix);

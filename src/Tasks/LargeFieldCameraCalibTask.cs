@@ -64,25 +64,30 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             string regId = task.Extend.SmallCameraId;
 
             // Small-field points in stage coordinates, kept for the error check; a point counts
-            // only when both X and Y are non-null and non-zero, so a real coordinate of exactly 0
-            // is dropped.
+            // only when both cameras' X and Y are non-null and non-zero, so a real coordinate of
+            // exactly 0 is dropped.
             List<Point> camera0objs = new List<Point>();
 
-            // Unlike the paired lists below, this filter ignores the wide-angle point, so this
-            // list can hold more entries than camera1coords when a wide-angle point is missing.
-            if (data.Datas[1].Point1X != null && data.Datas[1].Point1X != 0 && data.Datas[1].Point1Y != null && data.Datas[1].Point1Y != 0)
+            // The same filter as the paired lists below, so entry i here pairs with entry i of
+            // camera1coords in the error check.
+            if (data.Datas[1].Point1X != null && data.Datas[1].Point1X != 0 && data.Datas[1].Point1Y != null && data.Datas[1].Point1Y != 0
+                && data.Datas[0].Point1X != null && data.Datas[0].Point1Y != null && data.Datas[0].Point1X != 0 && data.Datas[0].Point1Y != 0)
                 camera0objs.Add(new Point((double)data.Datas[1].Point1X, (double)data.Datas[1].Point1Y));
 
-            if (data.Datas[1].Point2X != null && data.Datas[1].Point2X != 0 && data.Datas[1].Point2Y != null && data.Datas[1].Point2Y != 0)
+            if (data.Datas[1].Point2X != null && data.Datas[1].Point2X != 0 && data.Datas[1].Point2Y != null && data.Datas[1].Point2Y != 0
+                && data.Datas[0].Point2X != null && data.Datas[0].Point2Y != null && data.Datas[0].Point2X != 0 && data.Datas[0].Point2Y != 0)
                 camera0objs.Add(new Point((double)data.Datas[1].Point2X, (double)data.Datas[1].Point2Y));
 
-            if (data.Datas[1].Point3X != null && data.Datas[1].Point3X != 0 && data.Datas[1].Point3Y != null && data.Datas[1].Point3Y != 0)
+            if (data.Datas[1].Point3X != null && data.Datas[1].Point3X != 0 && data.Datas[1].Point3Y != null && data.Datas[1].Point3Y != 0
+                && data.Datas[0].Point3X != null && data.Datas[0].Point3Y != null && data.Datas[0].Point3X != 0 && data.Datas[0].Point3Y != 0)
                 camera0objs.Add(new Point((double)data.Datas[1].Point3X, (double)data.Datas[1].Point3Y));
 
-            if (data.Datas[1].Point4X != null && data.Datas[1].Point4X != 0 && data.Datas[1].Point4Y != null && data.Datas[1].Point4Y != 0)
+            if (data.Datas[1].Point4X != null && data.Datas[1].Point4X != 0 && data.Datas[1].Point4Y != null && data.Datas[1].Point4Y != 0
+                && data.Datas[0].Point4X != null && data.Datas[0].Point4Y != null && data.Datas[0].Point4X != 0 && data.Datas[0].Point4Y != 0)
                 camera0objs.Add(new Point((double)data.Datas[1].Point4X, (double)data.Datas[1].Point4Y));
 
-            if (data.Datas[1].Point5X != null && data.Datas[1].Point5X != 0 && data.Datas[1].Point5Y != null && data.Datas[1].Point5Y != 0)
+            if (data.Datas[1].Point5X != null && data.Datas[1].Point5X != 0 && data.Datas[1].Point5Y != null && data.Datas[1].Point5Y != 0
+                && data.Datas[0].Point5X != null && data.Datas[0].Point5Y != null && data.Datas[0].Point5X != 0 && data.Datas[0].Point5Y != 0)
                 camera0objs.Add(new Point((double)data.Datas[1].Point5X, (double)data.Datas[1].Point5Y));
 
             // camera0coords and camera1coords are filled in the same step, so index i in one
@@ -195,11 +200,11 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             {
                 //标定系数写入参数值
                 task.Extend.Data.RelationMatrix = m;
-                MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskSuccessfulCalculation"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk); ;
+                workerDispatcher.Invoke(() => MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskSuccessfulCalculation"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk)); ;
             }
             else
             {
-                MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskCalculationFailure"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk); ;
+                workerDispatcher.Invoke(() => MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskCalculationFailure"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk)); ;
             }
             // Runs whether or not the calibration succeeded, so error figures can be computed
             // against whatever relation is then in effect.
