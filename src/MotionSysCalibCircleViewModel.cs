@@ -190,19 +190,19 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         private void InitData(MotionSysData p_uiData, List<HardwareDevice> p_devices)
         {
-            // In this mode an existing item is matched by the driver's CameraPO ID, and its
-            // CameraId is set to the extension id. In the other mode, items are matched by
-            // extension id and CameraId takes the CameraPO ID. New items always use the extension
-            // id as Id. A camera whose ConnectId is not a CameraPO gives null and throws when its
-            // ID is read.
+            // In this mode an existing item is matched by the extension id or the driver's CameraPO
+            // ID, and its Id and CameraId are set to the extension id. In the other mode, items are
+            // matched by extension id and CameraId takes the CameraPO ID. New items always use the
+            // extension id as Id. A camera whose ConnectId is not a CameraPO gives null and throws
+            // when its ID is read.
             if(_useCameraExtendId)
             {
                 foreach (var item in p_devices)
                 {
                     var cameraExtend = item.Camera;
                     var cameraPo = cameraExtend.Camera.ConnectId as ZalmeFen.Device.Drivers.CameraPO;
-                    var motion = uiData.Datas.Find(w => w.Id == cameraPo.ID);
-                    if (motion != null) { motion.CameraId = cameraExtend.Id; ; }
+                    var motion = uiData.Datas.Find(w => w.Id == cameraExtend.Id || w.Id == cameraPo.ID);
+                    if (motion != null) { motion.Id = cameraExtend.Id; motion.CameraId = cameraExtend.Id; ; }
                     else
                     {
                         MotionSysDataItem syd = new MotionSysDataItem();
@@ -269,10 +269,13 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             this.taskState.Regions = regions;
             await BtnEnabled(() => TaskManager.Instance.AsyncStart(_motionStartPosition, taskState), null);
-            // The center is copied from the start-axis values once the task has written them. If
-            // StartAxisX or StartAxisY is null, the cast throws on the UI thread.
-            selectedSingleUIData.CenterX = (double)selectedSingleUIData.StartAxisX;
-            selectedSingleUIData.CenterY = (double)selectedSingleUIData.StartAxisY;
+            // The center is copied from the start-axis values once the task has written them; while
+            // no start point is set (the task failed or was refused) the center is left as it is.
+            if (selectedSingleUIData.StartAxisX.HasValue && selectedSingleUIData.StartAxisY.HasValue)
+            {
+                selectedSingleUIData.CenterX = (double)selectedSingleUIData.StartAxisX;
+                selectedSingleUIData.CenterY = (double)selectedSingleUIData.StartAxisY;
+            }
         }
 
         public ICommand MoveToStartPointCmd
@@ -392,6 +395,8 @@ namespace ZalmeFen.Controls.SystemCalib
                     }
                     else
                     {
+                        // The read data gets an item for each camera again, keyed as at construction.
+                        InitData(uiData, HardwareDevices);
                         //把data获取出来给单个数据uidata,方便修改
                         SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == selectedHardwareDevice.Camera.Id);
                         //这里直接覆盖掉了原有的uidata数据，并非在原有uiData类下更改数据

@@ -227,8 +227,9 @@ namespace ZalmeFen.Controls.SystemCalib
     private void InitData(MotionSysData p_uiData, List<HardwareDevice> p_devices)
     {
 
-      // In extend-id mode an existing item is looked up by the connection's CameraPO ID and its
-      // CameraId becomes the wrapper Id. The other mode does the reverse. A new item always takes
+      // In extend-id mode an existing item is looked up by the wrapper Id or the connection's
+      // CameraPO ID, and its Id and CameraId become the wrapper Id. The other mode looks it up by
+      // the wrapper Id and stores the CameraPO ID as CameraId. A new item always takes
       // Id from the wrapper, which is the key SelectedHardwareChange and ReadDataCmd search by.
       if (this._useCameraExtendId)
       {
@@ -238,9 +239,9 @@ namespace ZalmeFen.Controls.SystemCalib
           // The "as" cast yields null when ConnectId is not a CameraPO, and the c.ID reads would
           // then throw.
           CameraPO c = ex.Camera.ConnectId as CameraPO;
-          var item = uiData.Datas.Find(w => w.Id == c.ID);
+          var item = uiData.Datas.Find(w => w.Id == ex.Id || w.Id == c.ID);
           if (item != null)
-          { item.CameraId = ex.Id; }
+          { item.Id = ex.Id; item.CameraId = ex.Id; }
           else
           {
             MotionSysDataItem newItem = new MotionSysDataItem();
@@ -407,9 +408,10 @@ namespace ZalmeFen.Controls.SystemCalib
           }
           else
           {
-            // SingleOrDefault throws if two items share the camera Id, and returns null if none
-            // does. taskState must be repointed because the read may have replaced the item
-            // objects.
+            // The read data gets an item for each camera again, keyed as at construction, so
+            // SingleOrDefault finds one. taskState must be repointed because the read may have
+            // replaced the item objects.
+            InitData(uiData, HardwareDevices);
             SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == selectedHardwareDevice.Camera.Id);
             taskState.Extend = SelectedSingleUIData;
             if (SelectedSingleUIData.isDataNull())

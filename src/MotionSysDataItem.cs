@@ -98,10 +98,9 @@ namespace ZalmeFen.Controls.SystemCalib
             set
             {
                 yOffset = value;
-                // Casting to float throws InvalidOperationException when the value is null. The
-                // start button is enabled only for a nonzero magnitude below 0.001: 0.0005 enables
-                // it, while 0 and 0.002 disable it.
-                if (0 < Math.Abs((float)value) && Math.Abs((float)value) < 0.001)
+                // The start button is enabled only for a nonzero magnitude below 0.001: 0.0005
+                // enables it, while null, 0 and 0.002 disable it.
+                if (value.HasValue && 0 < Math.Abs((float)value) && Math.Abs((float)value) < 0.001)
                 {
                     BtnStartEnable = true;
                 }

@@ -374,8 +374,14 @@ namespace ZalmeFen.Controls.SystemCalib
                  await TaskManager.Instance.AsyncStart(_rotateCaculate, taskState);
                  // Converts the computed real-world centre into axis (ruler) coordinates for the
                  // RulerPoint display; RotateCenterX/Y stay in the real frame. The cast to
-                 // double throws if either value is null, for example just after ClearDataCmd.
-                 ZalsaLiaHelper.Instance.GetRulerByReal(SelectedHardwareDevice.Camera.Id, HardwareDevices[0].Camera.Id, new Point((double)UIData.RotateCenterX, (double)UIData.RotateCenterY), out _rulerPoint);
+                 // double throws if either value is null, for example just after ClearDataCmd. A
+                 // failed conversion keeps the last ruler point and says so.
+                 if (!ZalsaLiaHelper.Instance.GetRulerByReal(SelectedHardwareDevice.Camera.Id, HardwareDevices[0].Camera.Id, new Point((double)UIData.RotateCenterX, (double)UIData.RotateCenterY), out var ruler))
+                 {
+                     ZallavoMessageBox.Show(LangGet.GetMessage("RotateCenterCalibViewModelFailedToObtainTruthValueConfirmTheCalibrationDataIsCorrect"), null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.None);
+                     return;
+                 }
+                 _rulerPoint = ruler;
                  this.RaisePropertyChanged("RulerPoint");
              };
             BtnEnabled(func);

@@ -487,16 +487,22 @@ namespace ZalmeFen.Controls.SystemCalib
                     Point P_Realpoint1;
                     // The same Id is passed as both arguments, so the conversion uses the
                     // calibration stored for this screen's camera.
-                    ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint1X, (double)UIData.AxisPoint1Y), out P_Realpoint1);
+                    bool converted = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint1X, (double)UIData.AxisPoint1Y), out P_Realpoint1);
                     Point P_Realpoint2;
-                    ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint2X, (double)UIData.AxisPoint2Y), out P_Realpoint2);
+                    converted &= ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint2X, (double)UIData.AxisPoint2Y), out P_Realpoint2);
+                    // A failed conversion leaves no real centre, so none can be saved to the sensor.
+                    if (!converted)
+                    {
+                        UIData.RotateCenterX = null;
+                        UIData.RotateCenterY = null;
+                        MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelFailedToObtainTruthValueConfirmTheCalibrationDataIsCorrect"), (string)null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        return;
+                    }
                     double oldCenterRealX = 0;
                     double oldCenterRealY = 0;
                     // The centre is solved again from the converted points instead of converting
                     // the stage-coordinate centre. This means the calibrated centre comes from the
-                    // same two captures under the same xor rule. The return values of
-                    // Get_real_by_ruler are not checked here, so a failed conversion still yields
-                    // a result from whatever P_Realpoint1 and P_Realpoint2 hold.
+                    // same two captures under the same xor rule.
                     if (UIData.IsForwardRotate ^ UIData.IsClockwise)
                     {
                         oldCenterRealX = (double)(P_Realpoint2.X - P_Realpoint2.Y + P_Realpoint1.X + P_Realpoint1.Y) / 2;
@@ -546,6 +552,8 @@ namespace ZalmeFen.Controls.SystemCalib
             {
                 return new DelegateCommand(() =>
                 {
+                    // Taken here, on the UI thread, so the boxes below are shown there.
+                    var dispatcher = Dispatcher.CurrentDispatcher;
                     BtnEnabled(() =>
                         Task.Run(() =>
                         {
@@ -561,14 +569,14 @@ namespace ZalmeFen.Controls.SystemCalib
                                 // The call blocks until the rotary axis stops, so the "rotated in
                                 // place" message only appears after motion ends.
                                 SystemCallHelper.WaitStop(AxisRotate);
-                                Dispatcher.CurrentDispatcher.Invoke(() =>
+                                dispatcher.Invoke(() =>
                                 {
                                     MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelRotatedInPlace"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                 });
                             }
                             catch (Exception ex)
                             {
-                                MessageBox.Show(ex.Message.ToString(), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                                dispatcher.Invoke(() => MessageBox.Show(ex.Message.ToString(), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk));
                             }
                         })
                     );

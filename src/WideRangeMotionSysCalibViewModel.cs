@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using ZalmeFen.Controls.SystemCalib.Tasks;
 
 namespace ZalmeFen.Controls.SystemCalib
@@ -111,9 +112,10 @@ namespace ZalmeFen.Controls.SystemCalib
                 SelectedSingleUIData.CalibError = error;
 
                 ZallavoControl.Controls.MessageBox.Show($"标定误差：{error}", "", null, MessageBoxButton.OK, MessageBoxImage.Information);
-                // Points and progress are cleared only after a successful fit, so a failed fit
-                // keeps them for another attempt.
+                // Points, their file and progress are cleared only after a successful fit, so a
+                // failed fit keeps them for another attempt.
                 this._calibDataList.Clear();
+                RecordHelper.DeleteDile(this._calibFilePath + "\\" + this.selectedHardwareDevice.Camera.Id + ".txt");
                 this.SelectedSingleUIData.CurrentCalibPointIndex = 0;
                 this.CalibValue = 0;
                 ZalsaLiaHelper.Instance.SaveCalibData();
@@ -189,13 +191,15 @@ namespace ZalmeFen.Controls.SystemCalib
             }
         }
         /// <summary>
-        /// Switches every per-camera setting to the new device; axes the device leaves null keep
-        /// the previous ones.
+        /// Switches every per-camera setting, collected points included, to the new device; axes
+        /// the device leaves null keep the previous ones.
         /// </summary>
         protected override void SelectedHardwareChange()
         {
             string currentSelectedCameraId = selectedHardwareDevice.Camera.Id;
             this.SelectedSingleUIData = uiData.GetMotionSysUISingleData(selectedHardwareDevice.Camera.Id);
+            // The collected points are per camera: the new camera's come from its own file.
+            this._calibDataList = RecordHelper.LoadFromBinaryFile(this._calibFilePath + "\\" + currentSelectedCameraId + ".txt") ?? new List<VisionCalibDataItem>();
             if (selectedHardwareDevice.AxisX != null) this.AxisX = selectedHardwareDevice.AxisX;
             if (selectedHardwareDevice.AxisY != null) this.AxisY = selectedHardwareDevice.AxisY;
             if (selectedHardwareDevice.AxisZ != null) this.AxisZ = selectedHardwareDevice.AxisZ;
@@ -300,6 +304,8 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         public async Task startSetStartPointTask()
         {
+            // Taken here, on the UI thread, so the boxes below are shown there.
+            var dispatcher = Dispatcher.CurrentDispatcher;
             await this.BtnEnabled(() =>
                 Task.Run(() =>              
                 {                   
@@ -324,10 +330,10 @@ namespace ZalmeFen.Controls.SystemCalib
                     this.selectedSingleUIData.StartAxisY = this.AxisY.GetPositionImmediate();           
                     if (!string.IsNullOrEmpty(str))
                     {
-                        ZallavoControl.Controls.MessageBox.Show(str, null, null, MessageBoxButton.OK, MessageBoxImage.Error);
+                        dispatcher.Invoke(() => ZallavoControl.Controls.MessageBox.Show(str, null, null, MessageBoxButton.OK, MessageBoxImage.Error));
                         
                     }
-                    else ZallavoControl.Controls.MessageBox.Show("对齐圆心成功", "", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                    else dispatcher.Invoke(() => ZallavoControl.Controls.MessageBox.Show("对齐圆心成功", "", "提示", MessageBoxButton.OK, MessageBoxImage.Information));
 
                 })).ConfigureAwait(false);
         }
@@ -338,6 +344,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public async Task startMoveToStartPointTask()
         {
+            var dispatcher = Dispatcher.CurrentDispatcher;
             await this.BtnEnabled(() =>
                 Task.Run(() =>                
                 {
@@ -346,7 +353,7 @@ namespace ZalmeFen.Controls.SystemCalib
                     MortorMotion.SafeAbsoluteMove(this.AxisX, this.selectedSingleUIData.StartAxisX.Value, false);
                     MortorMotion.SafeAbsoluteMove(this.AxisY, this.selectedSingleUIData.StartAxisY.Value, false);
                     SystemCallHelper.WaitStop(this.AxisX, this.AxisY);
-                    ZallavoControl.Controls.MessageBox.Show("已移动到起点", "", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
+                    dispatcher.Invoke(() => ZallavoControl.Controls.MessageBox.Show("已移动到起点", "", "提示", MessageBoxButton.OK, MessageBoxImage.Information));
                 })).ConfigureAwait(false);
         }
 
@@ -488,6 +495,8 @@ namespace ZalmeFen.Controls.SystemCalib
                 }
                 else
                 {
+                    // The read data gets an item for each camera again, keyed as at construction.
+                    InitData(uiData, HardwareDevices);
                     this.SelectedSingleUIData = uiData.Datas.SingleOrDefault(p => p.Id == this.selectedHardwareDevice.Camera.Id);
                     taskState.Extend = this.SelectedSingleUIData;
                     if (this.SelectedSingleUIData.isDataNull())

@@ -131,6 +131,22 @@ namespace SystemCalib.Tests
         }
 
         [Fact]
+        public void MotionItem_WithItsYOffsetCleared_IsSavedAndReadBack()
+        {
+            var item = new MotionSysDataItem() { Id = "cleared", YOffset = 0.0005 };
+            Assert.True(item.BtnStartEnable);
+            item.YOffset = null;
+            Assert.False(item.BtnStartEnable);
+            var motion = NewList().GetParameter<MotionSysData>();
+            motion.Datas.Add(item);
+            var path = Path.Combine(UIDataManager.CalibDataDir, "motion", Guid.NewGuid().ToString("N") + ".xml");
+            motion.Write(path);
+            var read = NewList().GetParameter<MotionSysData>();
+            read.Read(path);
+            Assert.Null(read.GetMotionSysUISingleData("cleared").YOffset);
+        }
+
+        [Fact]
         public void WideRangeClear_ResetsTheGridButKeepsTheTaughtRange()
         {
             var item = new WideRangeMotionDataItem() { Rows = 3, CurrentCalibPointIndex = 7, IsVerify = true, MaxRulerX = 9 };

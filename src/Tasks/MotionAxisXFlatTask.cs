@@ -36,7 +36,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var camera = cameraWrapper.Camera;
 
                 // 判断此时相机是否开启了连续采集
-                if (!camera.IsGrabbing)
+                if (camera == null || !camera.IsGrabbing)
                 {
                     MessageBox.Show(LangGet.GetMessage("CameraXDetTaskStartContinuousCollectionFirst"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
@@ -57,7 +57,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var camera = cameraWrapper.Camera;
 
                 // 判断此时相机是否开启了连续采集
-                if (!camera.IsGrabbing)
+                if (camera == null || !camera.IsGrabbing)
                 {
                     MessageBox.Show("先开启连续采集", "", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;

@@ -66,6 +66,12 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 return false;
             }
 
+            if (!selectedSingleUIData.Threshold.HasValue || (taskObj.AxisZ != null && !selectedSingleUIData.CameraZPos.HasValue))
+            {
+                MessageBox.Show(LangGet.GetMessage("MotionCalibTaskThresholdOrCameraZPositionIsNotSetCorrectly"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk, System.Windows.MessageBoxResult.None);
+                return false;
+            }
+
             // At least one mode must be chosen, or Do would collect points that nothing consumes.
             if (!selectedSingleUIData.IsCalib && !selectedSingleUIData.IsVerify)
             {
@@ -185,7 +191,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     {
                         // Answering No throws and ends the whole task. Any other answer leaves
                         // this point out and moves on to the next one.
-                        MessageBoxResult resultFlag = MessageBox.Show("当前位置识别圆异常,是否跳过该点", "Yes 跳过 No 流程停止", "提示", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                        MessageBoxResult resultFlag = workerDispatcher.Invoke(() => MessageBox.Show("当前位置识别圆异常,是否跳过该点", "Yes 跳过 No 流程停止", "提示", MessageBoxButton.YesNo, MessageBoxImage.Question));
                         if (resultFlag == MessageBoxResult.OK)
                         {
                             continue;

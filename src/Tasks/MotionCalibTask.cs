@@ -39,8 +39,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
         /// <summary>
         /// Rejects the run before any motion when the camera is absent or not grabbing, the start
-        /// point is unset, the grid size or steps are unset or zero, or neither calibration nor
-        /// verification is selected.
+        /// point (axis or real) is unset, the grid size or steps are unset or zero, the threshold or
+        /// (with a Z axis) the camera height is unset, or neither calibration nor verification is
+        /// selected.
         /// </summary>
         public override bool Check(object state)
         {
@@ -61,7 +62,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 MessageBox.Show(LangGet.GetMessage("MotionCalibTaskStartContinuousCollectionFirst"),""," ");
                 return false;
             }
-            else if(selectedSingleUIData.StartAxisX==null|| selectedSingleUIData.StartAxisY == null)
+            else if(selectedSingleUIData.StartAxisX==null|| selectedSingleUIData.StartAxisY == null || selectedSingleUIData.StartRealX == null || selectedSingleUIData.StartRealY == null)
             {
                 MessageBox.Show(LangGet.GetMessage("MotionCalibTaskTheStartingPointHasNotBeenSet"), "", " ");
                 return false;
@@ -71,6 +72,11 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 selectedSingleUIData.RowStep==0 || selectedSingleUIData.ColumnStep == 0)
             {
                 MessageBox.Show(LangGet.GetMessage("MotionCalibTaskNumberOfRowsRowIntervalNumberOfColumnsTheColumnIntervalIsNotSetCorrectly"), "", " ");
+                return false;
+            }
+            else if(selectedSingleUIData.Threshold == null || (taskObj.AxisZ != null && selectedSingleUIData.CameraZPos == null))
+            {
+                MessageBox.Show(LangGet.GetMessage("MotionCalibTaskThresholdOrCameraZPositionIsNotSetCorrectly"), "", " ");
                 return false;
             }
             else if(!selectedSingleUIData.IsCalib && !selectedSingleUIData.IsVerify)
@@ -99,8 +105,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var rowStep = (double)selectedSingleUIData.RowStep;
             var columns = (int)selectedSingleUIData.Columns;
             var columnStep = (double)selectedSingleUIData.ColumnStep;
-            // Threshold and StartRealX/StartRealY are not tested in Check, so a null value throws
-            // at these casts.
             var threshold = (double)selectedSingleUIData.Threshold;
             var realStartX = (double)selectedSingleUIData.StartRealX;
             var realStartY = (double)selectedSingleUIData.StartRealY;
@@ -118,8 +122,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             // forceStart marks the first point of a row: no column step is made there, and the
             // aligned position becomes the row's reference.
             bool forceStart = true;
-            // isStart skips the row move for the first row only, since the axes are already at the
-            // start point.
+            // isStart skips the row move for the first row, since the axes are already at the start
+            // point, and for the row a retry resumes, since the retry has moved the axes.
             bool isStart = true;
             //于起点的轴的坐标
             double axisStartX = (double)selectedSingleUIData.StartAxisX;
@@ -149,8 +153,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             }
             
 
-            // r0/c0 are where a failed grid resumes; they start at zero and are only set when a
-            // circle is not found.
+            // r0/c0 are where a failed grid resumes; they start at zero and are set when a circle is
+            // not found, and c0 goes back to zero once a row is complete.
             int r0=0, c0 = 0;
 
             while (true)
@@ -158,9 +162,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 for (int y = r0; y < raws; y++)
                 {
                     CheckCancel();
-                    forceStart = true;
-                    // isStart is never set back to true, so after a retry the resumed row begins
-                    // with a row move from the last reference point.
+                    // A row resumed after its first point keeps the reference it already has.
+                    forceStart = c0 == 0;
                     if (isStart)
                     {
                         isStart = false;
@@ -182,8 +185,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                             SystemCallHelper.WaitStop(axisX, axisY);
                         }
                     }
-                    // After a retry the resumed row and every later row start at column c0,
-                    // because c0 is never reset to zero.
+                    // After a retry the resumed row starts at column c0; later rows start at zero.
                     for (int x = c0; x < columns; x++)
                     {
                         CheckCancel();
@@ -263,13 +265,14 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     {
                         break;
                     }
+                    c0 = 0;
                 }
                 if (!findSuc)
                 {
                     bool needTryAgain = false;
                     // The dialog runs on the UI dispatcher while this worker thread waits for the
                     // answer.
-                    AutoResetEvent _waitResetEvent = new AutoResetEvent(false);
+                    using AutoResetEvent _waitResetEvent = new AutoResetEvent(false);
                     _waitResetEvent.Reset();
                     workerDispatcher.Invoke(() =>
                     {
@@ -294,7 +297,22 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     if (needTryAgain)
                     {
                         // OK restarts the loop from r0/c0; Cancel drops to the final break without
-                        // calibrating or verifying.
+                        // calibrating or verifying. The axes first go back to the row's last aligned
+                        // point (the column step follows), else to the start point or one row step
+                        // on from the last row's reference.
+                        findSuc = true;
+                        isStart = true;
+                        var resume = c0 > 0 ? axisList[axisList.Count - 1] : new Point(axisStartX, axisStartY + (r0 > 0 ? rowStep : 0));
+                        if (IsEnbleAxisXMoveEvent)
+                        {
+                            CloumStartMoveEvent?.Invoke(resume.X, resume.Y);
+                        }
+                        else
+                        {
+                            MortorMotion.SafeAbsoluteMove(axisX, resume.X);
+                            MortorMotion.SafeAbsoluteMove(axisY, resume.Y);
+                            SystemCallHelper.WaitStop(axisX, axisY);
+                        }
                         continue;
                     }
                 }

@@ -47,9 +47,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
                     if (!selectedSingleUIData.StartAxisX.HasValue || !selectedSingleUIData.StartAxisY.HasValue)
                     {
-                        // This literal string is shown as the message text, not looked up through
-                        // LangGet.
-                        MessageBox.Show("MotionMoveStartPointTaskTheStartingPointHasNotBeenSet", "", "");
+                        MessageBox.Show(LangGet.GetMessage("MotionMoveStartPointTaskTheStartingPointHasNotBeenSet"), "", "");
                         return false;
                     }
                 }
@@ -99,7 +97,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     SystemCallHelper.WaitStop(axisY);
                     workerDispatcher.Invoke(() =>
                     {
-                        MessageBox.Show("MotionMoveStartPointTaskMovedToTheStartingPoint","","");
+                        MessageBox.Show(LangGet.GetMessage("MotionMoveStartPointTaskMovedToTheStartingPoint"),"","");
                     });
                 }
             }

@@ -19,9 +19,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             {
                 taskObj = state as TaskRunState<MotionSysDataItem>;
                 var cameraWrapper = taskObj.CameraWrapper;
-                // A null Camera throws here, since this check does not test for it the way
-                // MotionCalibTask.Check does.
-                if (!cameraWrapper.Camera.IsGrabbing)
+                if (cameraWrapper.Camera == null || !cameraWrapper.Camera.IsGrabbing)
                 {
                     MessageBox.Show("先开启连续采集", "", "提示");
                     return false;
@@ -34,9 +32,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 {
                     taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                     var cameraWrapper = taskObj2.CameraWrapper;
-                    if (!cameraWrapper.Camera.IsGrabbing)
+                    if (cameraWrapper.Camera == null || !cameraWrapper.Camera.IsGrabbing)
                     {
-                        MessageBox.Show("MotionSetStartPointTaskStartContinuousCollectionFirst", "", "");
+                        MessageBox.Show(LangGet.GetMessage("MotionSetStartPointTaskStartContinuousCollectionFirst"), "", "");
                         return false;
                     }
                 }

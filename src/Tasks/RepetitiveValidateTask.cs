@@ -20,7 +20,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
     {
         /// <summary>
         /// Refuses to run unless the camera exists, is grabbing continuously, and all six grid and
-        /// motion fields are set.
+        /// motion fields and the camera Z height are set.
         /// </summary>
         public override bool Check(object state)
         {
@@ -42,6 +42,11 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             else if (!uiData.Rows.HasValue || !uiData.RowStep.HasValue || !uiData.Columns.HasValue || !uiData.ColumnStep.HasValue || !uiData.Speed.HasValue || !uiData.Times.HasValue)
             {
                 Show(LangGet.GetMessage("RepetitiveValidateTaskNumberOfRowsRowsIntervalNumberOfRowsIntervalSpeedTimesAreNotSetCorrectly"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return false;
+            }
+            else if (!uiData.CameraZPos.HasValue)
+            {
+                Show(LangGet.GetMessage("RepetitiveValidateTaskCameraZPositionIsNotSet"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
             }
             return true;

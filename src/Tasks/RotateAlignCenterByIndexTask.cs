@@ -20,7 +20,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             MwCameraExtend cameraWrapper = runState.CameraWrapper;
             var camera = cameraWrapper.Camera;
             var uiData = runState.Extend.Data;
-            if (!camera.IsGrabbing)
+            if (camera == null || !camera.IsGrabbing)
             {
                 Show(LangGet.GetMessage("RotateAlignCenterByIndexTaskStartContinuousCollectionFirst"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
