@@ -30,7 +30,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
         {
             var s = state as TaskRunState<LargerFieldLinkerObj>;
             var cameraWrapper = s.CameraWrapper;
-            if (!cameraWrapper.Camera.IsGrabbing)
+            if (cameraWrapper.Camera == null || !cameraWrapper.Camera.IsGrabbing)
             {
                 MessageBox.Show( LangGet.GetMessage("CameraLargeFieldSmallTaskStartContinuousCollectionFirst"), " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
