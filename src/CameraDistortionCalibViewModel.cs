@@ -229,7 +229,7 @@ namespace ZalmeFen.Controls.SystemCalib
             }
             // The .Value reads and int casts in the CalibSensorDistort constructor below depend on
             // this check having passed.
-            if (uiData.isDataComplete())
+            if (uiData.isDataNotComplete())
             {
                 MessageBox.Show(LangGet.GetMessage("CameraDistortionCalibViewModelParameterSettingsAreIncompletePleaseCompleteThemAndThenCalculate"), null, null, MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None);
                 return;

@@ -162,9 +162,9 @@ namespace ZalmeFen.Controls.SystemCalib
         /// 是否数据不完整
         /// </summary>
         /// <returns></returns>
-        public bool isDataComplete()
+        public bool isDataNotComplete()
         {
-            // Despite its name, this returns true when any required field is missing: Type, Focus,
+            // Returns true when any required field is missing: Type, Focus,
             // Kappa, Sx, Sy, Cx, Cy, Width or Height. ImagePath and FilePath are not required.
             return !(Type != null && Focus.HasValue && Kappa.HasValue &&
                        Sx.HasValue && Sy.HasValue && Cx.HasValue && Cy.HasValue && Width.HasValue && Height.HasValue);

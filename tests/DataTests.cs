@@ -117,9 +117,9 @@ namespace SystemCalib.Tests
             Assert.True(linker.isDataNotComplete());
 
             var distortion = new DistortionData() { Focus = 8, Kappa = 0, Sx = 1, Sy = 1, Cx = 320, Cy = 240, Width = 640 };
-            Assert.True(distortion.isDataComplete());
+            Assert.True(distortion.isDataNotComplete());
             distortion.Height = 480;
-            Assert.False(distortion.isDataComplete());
+            Assert.False(distortion.isDataNotComplete());
             Assert.False(distortion.isDataNull());
 
             Assert.False(new RepetitivenessData().isDataNull());
