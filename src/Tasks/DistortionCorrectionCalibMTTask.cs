@@ -31,17 +31,17 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
         public override bool Check(object state)
         {
             // The cast yields null for any other state type, and the next line would then throw.
-            var currentSingleData = state as TaskRunState<DistortionCorrectionDataItem>;
-            var cameraWrapper = currentSingleData.CameraWrapper;
-            var MwCamera = cameraWrapper.Camera;
-            var selectedSingleUIData = currentSingleData.Extend;
+            var taskRunState = state as TaskRunState<DistortionCorrectionDataItem>;
+            var cameraWrapper = taskRunState.CameraWrapper;
+            var camera = cameraWrapper.Camera;
+            var selectedSingleUIData = taskRunState.Extend;
 
-            if (MwCamera == null)
+            if (camera == null)
             {
                 MessageBox.Show("相机未启动");
                 return false;
             }
-            if (!MwCamera.IsGrabbing)
+            if (!camera.IsGrabbing)
             {
                 MessageBox.Show("先开启连续采集");
                 return false;
@@ -61,14 +61,14 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 return false;
             }
 
-            if (currentSingleData.Regions.Count == 0)
+            if (taskRunState.Regions.Count == 0)
             {
                 MessageBox.Show("请添加矩形框");
                 return false;
             }
             // Only one region is allowed, and its exact type must be RectRegion. A subclass fails
             // this check even though the later 'as' cast would accept it.
-            if (currentSingleData.Regions.Count > 1 || currentSingleData.Regions[0].Region.GetType() != typeof(RectRegion))
+            if (taskRunState.Regions.Count > 1 || taskRunState.Regions[0].Region.GetType() != typeof(RectRegion))
             {
                 MessageBox.Show("只能添加一个矩形框");
                 return false;
@@ -86,7 +86,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
 
 
-            var rectRegion = (currentSingleData.Regions[0].Region as RectRegion);
+            var rectRegion = (taskRunState.Regions[0].Region as RectRegion);
 
 
             // The region is stored by its centre, so the top-left corner is centre minus half
@@ -106,7 +106,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
 
             // Grabs a frame from the running stream, with 2000 passed as the wait limit.
-            ZalmeFen.Device.Model.CameraData imageData = MwCamera.SnapImage(2000);
+            ZalmeFen.Device.Model.CameraData imageData = camera.SnapImage(2000);
             var image_ptr = SystemCallHelper.GetImageHandle(imageData);
             var cam = new Camera
             {
@@ -154,10 +154,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
         public override void Do(object state)
         {
-            var currentSingleData = state as TaskRunState<DistortionCorrectionDataItem>;
-            var cameraWrapper = currentSingleData.CameraWrapper;
+            var taskRunState = state as TaskRunState<DistortionCorrectionDataItem>;
+            var cameraWrapper = taskRunState.CameraWrapper;
 
-            var selectedSingleUIData = currentSingleData.Extend;
+            var selectedSingleUIData = taskRunState.Extend;
 
             var calibResult = false;
 
@@ -177,7 +177,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             {
                 // int.Parse throws if DistortionType is not an integer string. The lens model must
                 // be set before Calculatelens runs.
-                MWCalib.Manager.CalibManager.Instance.SetCamLens(cameraWrapper.Id, int.Parse(currentSingleData.Extend.DistortionType));
+                MWCalib.Manager.CalibManager.Instance.SetCamLens(cameraWrapper.Id, int.Parse(taskRunState.Extend.DistortionType));
                 calibResult = ZalsaLiaHelper.Instance
                     .Calculatelens(cameraWrapper.Id, sortedMwPoint, realMwPoint, out double rms);
                 // Calibration data is saved only when the calculation succeeded, so a failed one
@@ -200,43 +200,43 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
             workerDispatcher.Invoke(() =>
             {
-                string str1 = string.Empty;
+                string steps = string.Empty;
                 if (calibResult)
                 {
-                    str1 += "标定";
+                    steps += "标定";
                 }
                 if (verifyResult)
                 {
-                    str1 += "验证";
+                    steps += "验证";
                 }
 
                 if (selectedSingleUIData.IsCalib && selectedSingleUIData.IsVerify)
                 {
                     if (calibResult && verifyResult)
                     {
-                        MessageBox.Show($"{str1}成功");
+                        MessageBox.Show($"{steps}成功");
 
                     }
                     else
                     {
                         // When both steps were chosen, the message names only the failed steps.
-                        str1 = string.Empty;
+                        steps = string.Empty;
                         if (!calibResult)
                         {
-                            str1 += "标定";
+                            steps += "标定";
                         }
                         if (!verifyResult)
                         {
-                            str1 += "验证";
+                            steps += "验证";
                         }
-                        MessageBox.Show($"{str1}失败");
+                        MessageBox.Show($"{steps}失败");
                     }
                 }
                 else if (selectedSingleUIData.IsCalib)
                 {
                     if (calibResult)
                     {
-                        MessageBox.Show($"{str1}成功");
+                        MessageBox.Show($"{steps}成功");
 
                     }
                     else
@@ -248,7 +248,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 {
                     if (verifyResult)
                     {
-                        MessageBox.Show($"{str1}成功");
+                        MessageBox.Show($"{steps}成功");
 
                     }
                     else

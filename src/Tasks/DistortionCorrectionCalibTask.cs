@@ -26,17 +26,17 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
         public override bool Check(object state)
         {
-            var currentSingleData = state as TaskRunState<DistortionCorrectionDataItem>;
-            var cameraWrapper = currentSingleData.CameraWrapper;
-            var MwCamera = cameraWrapper.Camera;
-            var selectedSingleUIData = currentSingleData.Extend;
+            var taskRunState = state as TaskRunState<DistortionCorrectionDataItem>;
+            var cameraWrapper = taskRunState.CameraWrapper;
+            var camera = cameraWrapper.Camera;
+            var selectedSingleUIData = taskRunState.Extend;
 
-            if (MwCamera == null)
+            if (camera == null)
             {
                 MessageBox.Show("相机未启动");
                 return false;
             }
-            if (!MwCamera.IsGrabbing)
+            if (!camera.IsGrabbing)
             {
                 MessageBox.Show("先开启连续采集");
                 return false;
@@ -57,13 +57,13 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 return false;
             }
 
-            if (currentSingleData.Regions.Count == 0)
+            if (taskRunState.Regions.Count == 0)
             {
                 MessageBox.Show("请添加矩形框");
                 return false;
             }
             // Exactly one region is allowed, and its type must equal RectRegion exactly.
-            if (currentSingleData.Regions.Count > 1 || currentSingleData.Regions[0].Region.GetType() != typeof(RectRegion))
+            if (taskRunState.Regions.Count > 1 || taskRunState.Regions[0].Region.GetType() != typeof(RectRegion))
             {
                 MessageBox.Show("只能添加一个矩形框");
                 return false;
@@ -83,7 +83,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
 
 
-            var rectRegion = (currentSingleData.Regions[0].Region as RectRegion);
+            var rectRegion = (taskRunState.Regions[0].Region as RectRegion);
 
 
             // Converts the centre-based rectangle to its top-left corner. For example, centre
@@ -99,8 +99,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
             // Trigger mode must be on before SnapImageByHard. It is turned off again right after,
             // so continuous grabbing resumes for the live view.
-            ChangeCameraMode(MwCamera, CameraTriggerMode.On);
-            ZalmeFen.Device.Model.CameraData imageData = MwCameraE.SnapImageByHard(MwCamera);
+            ChangeCameraMode(camera, CameraTriggerMode.On);
+            ZalmeFen.Device.Model.CameraData imageData = MwCameraE.SnapImageByHard(camera);
             var image_ptr = SystemCallHelper.GetImageHandle(imageData);
             var cam = new Camera
             {
@@ -108,7 +108,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 Width = (int)imageData.Width,
                 Height = (int)imageData.Height,
             };
-            ChangeCameraMode(MwCamera, CameraTriggerMode.Off);
+            ChangeCameraMode(camera, CameraTriggerMode.Off);
 
             // isFind is ignored. Missing circles show up only as a count mismatch below.
             var isFind = ZalsaLiaHelper.Instance.edge_circles_caliper(
@@ -151,10 +151,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
         public override void Do(object state)
         {
-            var currentSingleData = state as TaskRunState<DistortionCorrectionDataItem>;
-            var cameraWrapper = currentSingleData.CameraWrapper;
+            var taskRunState = state as TaskRunState<DistortionCorrectionDataItem>;
+            var cameraWrapper = taskRunState.CameraWrapper;
 
-            var selectedSingleUIData = currentSingleData.Extend;
+            var selectedSingleUIData = taskRunState.Extend;
 
             var calibResult = false;
             // The lens is computed, and so replaced, only when calibration was chosen. The sorted
@@ -181,44 +181,44 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
             workerDispatcher.Invoke(() =>
             {
-                string str1 = string.Empty;
+                string steps = string.Empty;
                 if (calibResult)
                 {
-                    str1 += "标定";
+                    steps += "标定";
                 }
                 if (verifyResult)
                 {
-                    str1 += "验证";
+                    steps += "验证";
                 }
 
                 if (selectedSingleUIData.IsCalib && selectedSingleUIData.IsVerify)
                 {
                     if (calibResult && verifyResult)
                     {
-                        MessageBox.Show($"{str1}成功");
+                        MessageBox.Show($"{steps}成功");
 
                     }
                     else
                     {
                         // When both steps were chosen, the message is rebuilt to list only the
                         // failed steps.
-                        str1 = string.Empty;
+                        steps = string.Empty;
                         if (!calibResult)
                         {
-                            str1 += "标定";
+                            steps += "标定";
                         }
                         if (!verifyResult)
                         {
-                            str1 += "验证";
+                            steps += "验证";
                         }
-                        MessageBox.Show($"{str1}失败");
+                        MessageBox.Show($"{steps}失败");
                     }
                 }
                 else if (selectedSingleUIData.IsCalib)
                 {
                     if (calibResult)
                     {
-                        MessageBox.Show($"{str1}成功");
+                        MessageBox.Show($"{steps}成功");
 
                     }
                     else
@@ -230,7 +230,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 {
                     if (verifyResult)
                     {
-                        MessageBox.Show($"{str1}成功");
+                        MessageBox.Show($"{steps}成功");
 
                     }
                     else
