@@ -137,15 +137,15 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                         // The sensor size is taken from the frame after the move.
                         s.Extend.SensorPix.Width = imgWidth;
                         s.Extend.SensorPix.Height = imgHeight;
-                        double ret1 = 0;
-                        bool ret0 = CalibManager.Instance.calib_ccd_deg(para.Id, 0, center1, center2, ref ret1);
-                        if (ret0)
+                        double deg = 0;
+                        bool calibrated = CalibManager.Instance.calib_ccd_deg(para.Id, 0, center1, center2, ref deg);
+                        if (calibrated)
                         {
-                            s.Extend.SensorPix.Deg = ret1;
+                            s.Extend.SensorPix.Deg = deg;
                             // The angle is rounded to 4 decimals by formatting it and parsing it
                             // back, so 0.123456 is stored as 0.1235. This parse depends on the
                             // current culture's decimal separator.
-                            string tmp = ret1.ToString("0.####");
+                            string tmp = deg.ToString("0.####");
                             para.XDeg = double.Parse(tmp);
                         }
                         else
@@ -202,12 +202,12 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 }
                 s.Extend.SensorPix.Width = imgWidth;
                 s.Extend.SensorPix.Height = imgHeight;
-                double ret1 = 0;
-                bool ret0 = CalibManager.Instance.calib_ccd_deg(para.Id, 0, center1, center2, ref ret1);
-                if (ret0)
+                double deg = 0;
+                bool calibrated = CalibManager.Instance.calib_ccd_deg(para.Id, 0, center1, center2, ref deg);
+                if (calibrated)
                 {
-                    s.Extend.SensorPix.Deg = ret1;
-                    string tmp = ret1.ToString("0.####");
+                    s.Extend.SensorPix.Deg = deg;
+                    string tmp = deg.ToString("0.####");
                     para.XDeg = double.Parse(tmp);
                 }
                 else

@@ -113,10 +113,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                         {
                             SetSensor(cameraPara.SensorPix, res);
                             // The result is scaled by 1000 for display and rounded to 3 decimals,
-                            // so 0.0012345 shows as 1.235. The variable reuses the name angle even
-                            // though it holds a size.
-                            angle = res * 1000;
-                            string tmp = angle.ToString("0.###");
+                            // so 0.0012345 shows as 1.235.
+                            double size = res * 1000;
+                            string tmp = size.ToString("0.###");
                             updateUI(para, double.Parse(tmp));
                         }
                         else
@@ -177,8 +176,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 if (bRet)
                 {
                     SetSensor(cameraPara.SensorPix, res);
-                    double angle = res * 1000;
-                    string tmp = angle.ToString("0.###");
+                    double size = res * 1000;
+                    string tmp = size.ToString("0.###");
                     updateUI(para, double.Parse(tmp));
                 }
                 else
