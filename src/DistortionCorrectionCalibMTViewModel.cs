@@ -141,7 +141,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 AxisRotate = AxisRotate,
                 CameraWrapper = selectedHardwareDevice.Camera,
                 Extend = selectedSingleUIData,
-            }; ;
+            };
         }
 
 
@@ -184,9 +184,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 {
                     ZalmeFen.ManagerService.MwCameraExtend cameraExtend = d.Camera;
                     var cpo = cameraExtend.Camera?.ConnectId as CameraPO;
-                    DistortionCorrectionDataItem newItem = null;
-
-                    newItem = uiData.Datas.Find(w => w.Id == cameraExtend.Id);
+                    DistortionCorrectionDataItem newItem = uiData.Datas.Find(w => w.Id == cameraExtend.Id);
                     if (newItem != null)
                     {
                         newItem.CameraId = cameraExtend.Id;
@@ -205,9 +203,9 @@ namespace ZalmeFen.Controls.SystemCalib
                     int height = 0;
                     if (cameraExtend.Camera != null)
                     {
-                        var p0 = cameraExtend.Camera.ConnectId as CameraPO;
-                        width = p0.PixWidth;
-                        height = p0.PixHeight;
+                        var cameraPO = cameraExtend.Camera.ConnectId as CameraPO;
+                        width = cameraPO.PixWidth;
+                        height = cameraPO.PixHeight;
                     }
 
                     // Only one sensor is kept per camera Id, so a repeated device does not add a
@@ -215,14 +213,14 @@ namespace ZalmeFen.Controls.SystemCalib
                     // signs start at -1.
                     if (!sensors.Exists(w => w.Serial_number == cameraExtend.Id))
                     {
-                        var ee = new SensorPix();
-                        ee.Serial_number = cameraExtend.Id;
-                        ee.Moudel_id = 0;
-                        ee.Width = width;
-                        ee.Height = height;
-                        ee.Xdir = -1;
-                        ee.Ydir = -1;
-                        sensors.Add(ee);
+                        var newSensor = new SensorPix();
+                        newSensor.Serial_number = cameraExtend.Id;
+                        newSensor.Moudel_id = 0;
+                        newSensor.Width = width;
+                        newSensor.Height = height;
+                        newSensor.Xdir = -1;
+                        newSensor.Ydir = -1;
+                        sensors.Add(newSensor);
                     }
 
                 }

@@ -166,8 +166,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 {
                     MwCameraExtend camExt = d.Camera;
                     CameraPO p = camExt.Camera?.ConnectId as CameraPO;
-                    DistortionCorrectionDataItem uidata = null;
-                    uidata = uiData.Datas.Find(w => w.Id == camExt.Id);
+                    DistortionCorrectionDataItem uidata = uiData.Datas.Find(w => w.Id == camExt.Id);
                     if (uidata != null)
                     {
                         uidata.CameraId = camExt.Id;
