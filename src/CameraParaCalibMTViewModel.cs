@@ -361,10 +361,10 @@ namespace ZalmeFen.Controls.SystemCalib
                     // On success, the scales and their errors are stored and saved immediately. On
                     // failure, only the message box is shown.
                     if (algorithmHelper.CamScales(taskState.CameraWrapper.Id, pixelsFrom, rulersFrom, pixelsTo, rulersTo,
-                        out double dirX, out double errX, out double dirY, out double errY))
+                        out double scaleX, out double errX, out double scaleY, out double errY))
                     {
-                        SelectedSingleUIData.PixelX = dirX;
-                        SelectedSingleUIData.PixelY = dirY;
+                        SelectedSingleUIData.PixelX = scaleX;
+                        SelectedSingleUIData.PixelY = scaleY;
                         SelectedSingleUIData.PixelErrorX = errX;
                         SelectedSingleUIData.PixelErrorY = errY;
                         ZalsaLiaHelper.Instance.SaveCalibData();
