@@ -86,18 +86,18 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         public BitmapImage BitmapToBitmapImage(Bitmap bitmap)
         {
-            using Bitmap bitmap2 = new Bitmap(bitmap.Width, bitmap.Height);
+            using Bitmap copy = new Bitmap(bitmap.Width, bitmap.Height);
             for (int i = 0; i < bitmap.Width; i++)
             {
                 for (int j = 0; j < bitmap.Height; j++)
                 {
                     System.Drawing.Color pixel = bitmap.GetPixel(i, j);
                     System.Drawing.Color color = System.Drawing.Color.FromArgb(pixel.R, pixel.G, pixel.B);
-                    bitmap2.SetPixel(i, j, color);
+                    copy.SetPixel(i, j, color);
                 }
             }
             using MemoryStream memoryStream = new MemoryStream();
-            bitmap2.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+            copy.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
             BitmapImage bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
             // The BitmapImage gets its own copy of the encoded bytes, so it does not share a
@@ -130,7 +130,7 @@ namespace ZalmeFen.Controls.SystemCalib
             }
         });
 
-        public ICommand CalibCmd => new DelegateCommand((Action)CalculateParam);
+        public ICommand CalibCmd => new DelegateCommand(CalculateParam);
 
         public ICommand LoadTestImgageCmd => new DelegateCommand(delegate
         {
