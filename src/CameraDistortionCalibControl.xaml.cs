@@ -30,10 +30,10 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         private static void OnIsCrossingLineVisibleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var Object = d as CameraDistortionCalibControl;
-            if (Object != null)
+            var control = d as CameraDistortionCalibControl;
+            if (control != null)
             {
-                Object.cameraAxisControl.IsCrossingLineVisible = (bool)e.NewValue;
+                control.cameraAxisControl.IsCrossingLineVisible = (bool)e.NewValue;
             }
         }
 

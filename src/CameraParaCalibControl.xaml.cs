@@ -32,10 +32,10 @@ namespace ZalmeFen.Controls.SystemCalib
         private static void OnIsCrossingLineVisibleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
 
-            var Object = d as CameraParaCalibControl;
-            if (Object != null)
+            var control = d as CameraParaCalibControl;
+            if (control != null)
             {
-                Object.cameraAxisControl.IsCrossingLineVisible = (bool)e.NewValue;
+                control.cameraAxisControl.IsCrossingLineVisible = (bool)e.NewValue;
             }
         }
         public CameraParaCalibControl()
