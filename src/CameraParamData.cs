@@ -34,8 +34,7 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             // SingleOrDefault returns null when no item has this id and throws when two or more
             // items share it, so ids must be unique within Datas.
-            CameraParamDataItem item = Datas.SingleOrDefault(p => p.Id == id);
-            return item;
+            return Datas.SingleOrDefault(p => p.Id == id);
         }
         public override void Copy(IParameter source)
         {
