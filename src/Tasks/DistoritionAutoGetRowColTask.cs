@@ -81,8 +81,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var taskRunState = state as TaskRunState<DistortionCorrectionDataItem>;
             ZalmeFen.ManagerService.MwCameraExtend wrapper = taskRunState.CameraWrapper;
             DistortionCorrectionDataItem selectedSingleUIData = taskRunState.Extend;
-            bool calculateResult = false;
-            calculateResult = ZalsaLiaHelper.Instance.CalculateRowColByPixPts(wrapper.Id, listSortedPixelPts, selectedSingleUIData.Step.Value, out rowsSearch, out colsSearch);
+            bool calculateResult = ZalsaLiaHelper.Instance.CalculateRowColByPixPts(wrapper.Id, listSortedPixelPts, selectedSingleUIData.Step.Value, out rowsSearch, out colsSearch);
             workerDispatcher.Invoke(() =>
             {
                 if (calculateResult)

@@ -45,10 +45,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
                 r1 = new SemiconductorVisionAlgorithm.SemiParams.Rectangle1(y, x, y + height, x + width);
             }
-            string ss;
-            Point pt;
+            string findErrInfo;
+            Point center;
             // A quick detection first, so the stage is not moved when no circle is in view.
-            bool ret = SystemCallHelper.FindSingleCircleCenter(taskRunState.CameraWrapper, out ss, out pt, r1);
+            bool ret = SystemCallHelper.FindSingleCircleCenter(taskRunState.CameraWrapper, out findErrInfo, out center, r1);
             if (!ret)
             {
                 SystemCallHelper.MessageBox(LangGet.GetMessage("CameraIdentifyAlignCenterTaskcenterTheCircleIsNotInTheImage"), workerDispatcher);
