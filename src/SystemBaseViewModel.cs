@@ -65,7 +65,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         public SystemBaseViewModel(IParamList plist)
         {
-           workerDispatcher= workerDispatcher = Dispatcher.CurrentDispatcher;
+           workerDispatcher = Dispatcher.CurrentDispatcher;
             _plist = plist;
         }
         #endregion
