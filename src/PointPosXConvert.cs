@@ -13,19 +13,19 @@ namespace ZalmeFen.Controls.SystemCalib
     {
         public object Convert(object value, Type t, object parameter, System.Globalization.CultureInfo culture)
         {
-            var xxx = (CalibData.LargeFieldDataItem)value;
+            var item = (CalibData.LargeFieldDataItem)value;
             switch (parameter)
             {
                 case 0:
-                    return xxx.Point1X;
+                    return item.Point1X;
                 case 1:
-                    return xxx.Point2X;
+                    return item.Point2X;
                 case 2:
-                    return xxx.Point3X;
+                    return item.Point3X;
                 case 3:
-                    return xxx.Point4X;
+                    return item.Point4X;
                 case 4:
-                    return xxx.Point5X;
+                    return item.Point5X;
 
             }
             return 0;

@@ -12,19 +12,19 @@ namespace ZalmeFen.Controls.SystemCalib
     {
         public object Convert(object value, Type t, object parameter, System.Globalization.CultureInfo culture)
         {
-            var xxx = (CalibData.LargeFieldDataItem)value;
+            var item = (CalibData.LargeFieldDataItem)value;
             switch (parameter)
             {
                 case 0:
-                    return xxx.Point1Y;
+                    return item.Point1Y;
                 case 1:
-                    return xxx.Point2Y;
+                    return item.Point2Y;
                 case 2:
-                    return xxx.Point3Y;
+                    return item.Point3Y;
                 case 3:
-                    return xxx.Point4Y;
+                    return item.Point4Y;
                 case 4:
-                    return xxx.Point5Y;
+                    return item.Point5Y;
 
             }
             return 0;
