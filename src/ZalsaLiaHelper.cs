@@ -51,9 +51,9 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             // Each sensor is saved on its own, and the per-sensor results are not checked. The
             // method always returns true, even for an empty list.
-            foreach (var senor in sensors)
+            foreach (var sensor in sensors)
             {
-                CalibManager.Instance.save_calib_params(UIDataManager.CalibDataDir, senor);
+                CalibManager.Instance.save_calib_params(UIDataManager.CalibDataDir, sensor);
             }
             return true;
         }
@@ -70,11 +70,11 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <summary>
         /// 将传入的运动平台保存到本地序列化数据中
         /// </summary>
-        /// <param name="sensor">被保存的运动平台</param>
+        /// <param name="platformCalib">被保存的运动平台</param>
         /// <returns></returns>
-        public bool SaveSensor(CalibXYT sensor)
+        public bool SaveSensor(CalibXYT platformCalib)
         {
-            return CalibManager.Instance.save_calib_params(UIDataManager.CalibDataDir, sensor);
+            return CalibManager.Instance.save_calib_params(UIDataManager.CalibDataDir, platformCalib);
         }
 
         /// <summary>
@@ -86,27 +86,27 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             // Calibration id 1 holds the XY motion mapping. If the stored object is not a CalibXY,
             // the "as" cast hands null to the save call.
-            CalibXY motioncalb = CalibManager.Get_Calib_Object(serial_number_src, 1) as CalibXY;
-            return CalibManager.Instance.save_calib_params(UIDataManager.CalibDataDir, motioncalb);
+            CalibXY motioncali = CalibManager.Get_Calib_Object(serial_number_src, 1) as CalibXY;
+            return CalibManager.Instance.save_calib_params(UIDataManager.CalibDataDir, motioncali);
         }
         /// <summary>
         /// 单点粗定位 单目无旋转偏移量
         /// </summary>
         /// <param name="cam_id"></param>
-        /// <param name="imgeWidth"></param>
+        /// <param name="imgWidth"></param>
         /// <param name="ImgHeight"></param>
         /// <param name="imgHandle"></param>
         /// <param name="point"></param>
         /// <param name="calib_id"></param>
         /// <returns></returns>
-        public bool CaptureSingleCircleCenter(string cam_id, uint imgeWidth, uint ImgHeight, IntPtr imgHandle, out Point point, int calib_id = 0)
+        public bool CaptureSingleCircleCenter(string cam_id, uint imgWidth, uint ImgHeight, IntPtr imgHandle, out Point point, int calib_id = 0)
         {
             bool bResult = false;
             double[] pt;
             // The Camera constructor takes height before width, the reverse of this method's
             // parameter order. The point is filled from pt[0] and pt[1] whatever bResult is, so
             // callers should test the return value before using the point.
-            bResult = CalibManager.Instance.calib_edge_circle(new Camera((int)ImgHeight, (int)imgeWidth, "byte", imgHandle), cam_id, calib_id, UIDataManager.CalibDataDir, out pt);
+            bResult = CalibManager.Instance.calib_edge_circle(new Camera((int)ImgHeight, (int)imgWidth, "byte", imgHandle), cam_id, calib_id, UIDataManager.CalibDataDir, out pt);
             point = new Point();
             point.X = pt[0];
             point.Y = pt[1];
@@ -116,14 +116,14 @@ namespace ZalmeFen.Controls.SystemCalib
         /// 获取点位中心 仅含平移
         /// </summary>
         /// <param name="Serial_number"></param>
-        /// <param name="imgeWidth"></param>
+        /// <param name="imgWidth"></param>
         /// <param name="ImgHeight"></param>
         /// <param name="imgHandle"></param>
         /// <param name="point"></param>
         /// <param name="calib_id"></param>
         /// <param name="rect"></param>
         /// <returns></returns>
-        public bool CaptureCircleCenter(string Serial_number, uint imgeWidth, uint ImgHeight, IntPtr imgHandle, out Point point, int calib_id = 0, Rectangle1 rect = null)
+        public bool CaptureCircleCenter(string Serial_number, uint imgWidth, uint ImgHeight, IntPtr imgHandle, out Point point, int calib_id = 0, Rectangle1 rect = null)
         {
             bool bResult = false;
             point = new Point();
@@ -132,14 +132,14 @@ namespace ZalmeFen.Controls.SystemCalib
             if (rect == null)
             {
                 double[] pt;
-                bResult = CalibManager.Instance.calib_edge_circle(new Camera((int)ImgHeight, (int)imgeWidth, "byte", imgHandle), Serial_number, calib_id, UIDataManager.CalibDataDir, out pt);
+                bResult = CalibManager.Instance.calib_edge_circle(new Camera((int)ImgHeight, (int)imgWidth, "byte", imgHandle), Serial_number, calib_id, UIDataManager.CalibDataDir, out pt);
                 point.X = pt[0];
                 point.Y = pt[1];
             }
             else
             {
                 double[] pt;
-                bResult = CalibManager.Instance.calib_edge_circle_by_roi(new Camera((int)ImgHeight, (int)imgeWidth, "byte", imgHandle), Serial_number, calib_id, rect, UIDataManager.CalibDataDir, out pt);
+                bResult = CalibManager.Instance.calib_edge_circle_by_roi(new Camera((int)ImgHeight, (int)imgWidth, "byte", imgHandle), Serial_number, calib_id, rect, UIDataManager.CalibDataDir, out pt);
                 point.X = pt[0];
                 point.Y = pt[1];
             }
@@ -534,11 +534,11 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <param name="serial_number_dst"></param>
         /// <param name="low2high"></param>
         /// <param name="LowPoint"></param>
-        /// <param name="HightPont"></param>
+        /// <param name="highPoint"></param>
         /// <returns></returns>
-        public bool Sensor2Sensor(string serial_number_src, string serial_number_dst, bool low2high, Point LowPoint, out Point HightPont)
+        public bool Sensor2Sensor(string serial_number_src, string serial_number_dst, bool low2high, Point LowPoint, out Point highPoint)
         {
-            bool bresult = CalibManager.Instance.sensor_convert_sensor(serial_number_src, serial_number_dst, low2high, LowPoint, out HightPont);
+            bool bresult = CalibManager.Instance.sensor_convert_sensor(serial_number_src, serial_number_dst, low2high, LowPoint, out highPoint);
             return bresult;
         }
 
