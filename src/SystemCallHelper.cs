@@ -171,8 +171,7 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             var properties = t.GetType().GetProperties();
             var currentProperty = properties.SingleOrDefault(p => p.Name == propertyName);
-            var value = currentProperty.GetValue(t);
-            return value;
+            return currentProperty.GetValue(t);
         }
         
         /// <summary>

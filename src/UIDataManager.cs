@@ -77,9 +77,7 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             IParameter thisPm = paraServie.GetParameter<T>();
 
-            T data = thisPm as T;
-
-            return data;
+            return thisPm as T;
         }
 
     }

@@ -30,8 +30,7 @@ namespace ZalmeFen.Controls.SystemCalib
             var xmlFormatter = new XmlSerializer(typeof(T));
             using (var sr = new StreamReader(path))
             {
-                var obj = (T)xmlFormatter.Deserialize(sr);
-                return obj;
+                return (T)xmlFormatter.Deserialize(sr);
             }
         }
     }

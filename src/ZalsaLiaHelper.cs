@@ -193,14 +193,13 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             // All six statistics come straight from the library for the XY motion calibration (id
             // 1), and filepath is passed through as the report target.
-            bool bResult = CalibManager.Instance.calib_xy_verify(cam_id, 1, realpt1, ruler, out
+            return CalibManager.Instance.calib_xy_verify(cam_id, 1, realpt1, ruler, out
                 x_mean_offset, out
                 x_deviation, out
                 x_max_offset, out
                 y_mean_offset, out
                 y_deviation, out
                 y_max_offset, filepath);
-            return bResult;
         }
 
         /// <summary>
@@ -324,8 +323,7 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             // This overload takes both a ruler and a pixel point. Get_real_by_ruler below takes
             // only the ruler point.
-            bool flag = CalibManager.Instance.get_real_by_ruler(roughCameraId, exactCameraId, ruler, pixs, out realPoint);
-            return flag;
+            return CalibManager.Instance.get_real_by_ruler(roughCameraId, exactCameraId, ruler, pixs, out realPoint);
         }
         /// <summary>
         /// 标定相机关系
@@ -336,8 +334,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool CalibCameraRelation(List<Point> src_pts, List<Point> dst_pts, out double[] array)
         {
-            bool flag = CalibManager.Instance.calculate_sensor_affine(src_pts, dst_pts, out array);
-            return flag;
+            return CalibManager.Instance.calculate_sensor_affine(src_pts, dst_pts, out array);
         }
         /// <summary>
         /// 保存相机关系矩阵
@@ -397,8 +394,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool Get_real_by_ruler(string serial_number_src, string serial_number_dst, Point ruler, out Point realpt)
         {
-            bool flag = CalibManager.Instance.get_real_by_ruler(serial_number_src, serial_number_dst, ruler, out realpt);
-            return flag;
+            return CalibManager.Instance.get_real_by_ruler(serial_number_src, serial_number_dst, ruler, out realpt);
         }
 
         /// <summary>
@@ -447,8 +443,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool approch_image_centre(string cameraId, int calibId, Point pix, Point ruler, out Point CentrePoint)
         {
-            bool flag = CalibManager.Instance.approch_image_centre(cameraId, calibId, pix, ruler, out CentrePoint);
-            return flag;
+            return CalibManager.Instance.approch_image_centre(cameraId, calibId, pix, ruler, out CentrePoint);
         }
         /// <summary>
         /// 清除原有的相机仿射变换矩阵
@@ -458,8 +453,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool clear_affine_maritex(string serial_number_src, int CalibId)
         {
-            bool flag = CalibManager.Instance.clear_affine_maritex(serial_number_src, CalibId);
-            return flag;
+            return CalibManager.Instance.clear_affine_maritex(serial_number_src, CalibId);
         }
 
         /// <summary>
@@ -497,8 +491,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool Calculate_LineDeg(double ph, out double deg)
         {
-            bool flag = comAlgorithm.CalculateLineDeg(ph, out deg);
-            return flag;
+            return comAlgorithm.CalculateLineDeg(ph, out deg);
         }
         /// <summary>
         /// 计算相对于图像中心的坐标
@@ -510,8 +503,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool CalculateCentreRotation(Point srcPoint, Point centerPoint, double deg, ref Point dstPoint)
         {
-            bool flag = comAlgorithm.CalculateCentreRotation(srcPoint, centerPoint, deg, ref dstPoint);
-            return flag;
+            return comAlgorithm.CalculateCentreRotation(srcPoint, centerPoint, deg, ref dstPoint);
         }
         /// <summary>
         /// 计算图像梯度和偏差
@@ -524,8 +516,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool get_focus_gradient_deviation(Camera[] image, string serial_number, int calib_id, out double[] focus_gradient, out double[] focus_deviation)
         {
-            bool flag = CalibManager.Instance.get_focus_gradient_deviation(image, serial_number, calib_id, out focus_gradient, out focus_deviation);
-            return flag;
+            return CalibManager.Instance.get_focus_gradient_deviation(image, serial_number, calib_id, out focus_gradient, out focus_deviation);
         }
         /// <summary>
         /// 搜索视野偏移数据
@@ -538,8 +529,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool Sensor2Sensor(string serial_number_src, string serial_number_dst, bool low2high, Point LowPoint, out Point highPoint)
         {
-            bool bresult = CalibManager.Instance.sensor_convert_sensor(serial_number_src, serial_number_dst, low2high, LowPoint, out highPoint);
-            return bresult;
+            return CalibManager.Instance.sensor_convert_sensor(serial_number_src, serial_number_dst, low2high, LowPoint, out highPoint);
         }
 
         /// <summary>
@@ -556,11 +546,10 @@ namespace ZalmeFen.Controls.SystemCalib
       Point realpt,
       out Point ruler)
         {
-            bool bresult = CalibManager.Instance.get_ruler_by_real(serial_number_src,
+            return CalibManager.Instance.get_ruler_by_real(serial_number_src,
                 serial_number_dst,
                realpt,
                out ruler);
-            return bresult;
         }
 
         /// <summary>
@@ -574,8 +563,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool GetRealByPix(string serial_number, Point ruler, Point pix, out Point realpt, int calib_id = 0)
         {
-            bool bresult = CalibManager.Instance.get_real_by_pixel(serial_number, calib_id, ruler, pix, out realpt, false);
-            return bresult;
+            return CalibManager.Instance.get_real_by_pixel(serial_number, calib_id, ruler, pix, out realpt, false);
         }
         /// <summary>
         /// 获取标尺坐标
@@ -588,8 +576,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool GetRulerByPix(string serial_number, Point ruler, Point pix, out Point realpt, int calib_id = 0)
         {
-            bool bresult = CalibManager.Instance.get_real_by_pixel(serial_number, calib_id, ruler, pix, out realpt, false);
-            return bresult;
+            return CalibManager.Instance.get_real_by_pixel(serial_number, calib_id, ruler, pix, out realpt, false);
         }
         /// <summary>
         /// 根据相机获取匹配匹配的行列数
@@ -602,8 +589,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool CalculateRowColByPixPts(string serial_number, List<Point> PixelPts, double step, out int rows, out int cols)
         {
-            bool bResult = CalibManager.Instance.GetPixelRowCol(serial_number, PixelPts, step, out rows, out cols);
-            return bResult;
+            return CalibManager.Instance.GetPixelRowCol(serial_number, PixelPts, step, out rows, out cols);
         }
         /// <summary>
         /// 获取两个点位连线的方向角
@@ -615,8 +601,7 @@ namespace ZalmeFen.Controls.SystemCalib
         public bool CalculateLineOrientation(Point point1, Point point2, out double phi)
         {
             // The library expects row and column order, so each point's Y is passed before its X.
-            bool bresult = comAlgorithm.CalculateLineOrientation(point1.Y, point1.X, point2.Y, point2.X, out phi);
-            return bresult;
+            return comAlgorithm.CalculateLineOrientation(point1.Y, point1.X, point2.Y, point2.X, out phi);
         }
         /// <summary>
         /// 获取偏移角度 弧度制
@@ -626,8 +611,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         public bool CalculateLineDeg(double phi, out double deg)
         {
-            bool bresult = comAlgorithm.CalculateLineDeg(phi, out deg);
-            return bresult;
+            return comAlgorithm.CalculateLineDeg(phi, out deg);
         }
         /// <summary>
         /// 获取排列顺序的真实坐标
@@ -800,8 +784,7 @@ namespace ZalmeFen.Controls.SystemCalib
             // Checks against the XY motion calibration (id 1). theo_realpt and actu_realpt are
             // compared point by point, so they are expected to be in the same order as
             // ruler_point.
-            bool bResult = CalibManager.Instance.motion_verify(cam_id, 1,ruler_point, theo_realpt, actu_realpt, file_dirctory);
-            return bResult;
+            return CalibManager.Instance.motion_verify(cam_id, 1,ruler_point, theo_realpt, actu_realpt, file_dirctory);
         }
     }
 }
