@@ -557,7 +557,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <summary>
         /// pointCenter is the first match, and null when the snap or the match fails.
         /// </summary>
-        public static bool FindTemplateCenter(MwCameraExtend camera, string tempaltePath, out string errorInfo, out Point pointCenter, Rectangle1 rectangle = null)
+        public static bool FindTemplateCenter(MwCameraExtend camera, string templatePath, out string errorInfo, out Point pointCenter, Rectangle1 rectangle = null)
         {
             var image = camera.SnapImage();
             if (image == null)
@@ -577,7 +577,7 @@ namespace ZalmeFen.Controls.SystemCalib
             var rect = rectangle ?? new Rectangle1(0, 0, image.Height, image.Width);
 
             var ret = SemiconductorVisionAlgorithm.SemiWaferRecip.WaferRecips.Instance.match_image(new Camera((int)image.Height, (int)image.Width, "byte", imagePointer),
-                rect, tempaltePath, out Template template,
+                rect, templatePath, out Template template,
                 out Point[] point, out var phi, out var score, out var bottomMost, out var horizontalMirrorCoord);
             DisposeImage(image, imagePointer);
             if (ret)
@@ -723,13 +723,13 @@ namespace ZalmeFen.Controls.SystemCalib
             if (GetCircleCenter(camera, rectangle, out errorInfo, out var point))
             {
                 var xy = new MWCalibDataStruct.MwPoint(axisX.GetPositionImmediate(), axisY.GetPositionImmediate());
-                if (!MWCalib.Manager.CalibManager.Instance.GetRuler(camera.Id, xy, ConvertPointToMwPoint(new Point(point.Y, point.X)), out var MwPoint))
+                if (!MWCalib.Manager.CalibManager.Instance.GetRuler(camera.Id, xy, ConvertPointToMwPoint(new Point(point.Y, point.X)), out var rulerPoint))
                 {
                     errorInfo = LangGet.GetMessage("SystemCallHelperMarkFailedMoveToImageCenter");
                     return false;
                 }
-                MortorMotion.SafeAbsoluteMove(axisX, MwPoint.X);
-                MortorMotion.SafeAbsoluteMove(axisY, MwPoint.Y);
+                MortorMotion.SafeAbsoluteMove(axisX, rulerPoint.X);
+                MortorMotion.SafeAbsoluteMove(axisY, rulerPoint.Y);
                 WaitStop(axisX, axisY);
                 return true;
             }

@@ -72,10 +72,10 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <summary>
         /// Returns null when the service's parameter is not a T, because of the as-cast.
         /// </summary>
-        public T GetUIData<T>(IParamList paraServie)
+        public T GetUIData<T>(IParamList plist)
             where T : CalibParameterBase
         {
-            IParameter thisPm = paraServie.GetParameter<T>();
+            IParameter thisPm = plist.GetParameter<T>();
 
             return thisPm as T;
         }
