@@ -219,7 +219,8 @@ namespace ZalmeFen.Controls.SystemCalib
 
             for (int i = 0; i < times; i++)
             {
-                // Pause before each snap; the comment on line 269 gives the reason.
+                // Pause before each snap; the settle-time comment in AlignCircleCenter gives the
+                // reason.
                 Thread.Sleep(1000);
                 var image = camera.SnapImage();
                 if (image == null)
