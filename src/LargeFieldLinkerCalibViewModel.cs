@@ -232,10 +232,10 @@ namespace ZalmeFen.Controls.SystemCalib
                         Point p10 = new Point(UIData.RealPosX5.Value, UIData.RealPosY5.Value);
                         rel.Add(p10);
 
-                        double[] matrix4;
+                        double[] relationMatrix;
                         // A failed calibration saves nothing, so the camera's stored matrix stays.
-                        bool CalibSesult =ZalsaLiaHelper.Instance.CalibCameraRelation (src, rel, out matrix4);
-                        if (!CalibSesult)
+                        bool calibResult =ZalsaLiaHelper.Instance.CalibCameraRelation (src, rel, out relationMatrix);
+                        if (!calibResult)
                         {
                             MessageBox.Show(LangGet.GetMessage("LargeFieldLinkerCalibViewModelCalculationFailure"), " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                             return;
@@ -243,7 +243,7 @@ namespace ZalmeFen.Controls.SystemCalib
                         // The matrix is stored under the camera Id copied in the constructor, so
                         // each camera keeps its own transform file in the calibration data
                         // directory.
-                        ZalsaLiaHelper.Instance.saveCameraRelationMatrix(UIData.Id, matrix4,UIDataManager.CalibDataDir);
+                        ZalsaLiaHelper.Instance.saveCameraRelationMatrix(UIData.Id, relationMatrix,UIDataManager.CalibDataDir);
                     }
                 });
             }
