@@ -123,9 +123,9 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         protected override void SelectedHardwareChange()
         {
-            var CameraId = ((CameraPO)(selectedHardwareDevice.Camera.Camera.ConnectId as CameraPO)).ID;
+            var cameraId = (selectedHardwareDevice.Camera.Camera.ConnectId as CameraPO).ID;
             if (taskState.Extend.Data.Datas.Count > 0)
-                IsSelectLargeWideCamera = taskState.Extend.Data.Datas[0].Id == CameraId;
+                IsSelectLargeWideCamera = taskState.Extend.Data.Datas[0].Id == cameraId;
         }
 
         private bool _fourHeight = true;
@@ -689,8 +689,6 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <returns></returns>
         private WriteableBitmap UpdateBitmap(byte[] byt, int width, int height, int bitCnt)
         {
-            int Widths = width;
-            int Heights = height;
             // Default DPI values   
             double dpiX = 96;
             double dpiY = 96;
@@ -711,7 +709,7 @@ namespace ZalmeFen.Controls.SystemCalib
                     break;
             }
             // Create WriteableBitmap  
-            WriteableBitmap bitMap = new WriteableBitmap(Widths, Heights, dpiX, dpiY, pixelFormat, null);
+            WriteableBitmap bitMap = new WriteableBitmap(width, height, dpiX, dpiY, pixelFormat, null);
             /// Use this code to Lock and Unlock the bitmap and update it   
             bitMap.Lock();
             // Copies the bytes into the locked back buffer. The dirty rectangle then covers the
@@ -828,9 +826,9 @@ namespace ZalmeFen.Controls.SystemCalib
             // those real coordinates back into the small camera's frame through the Datas[1]
             // entry, so the result is where the close-up camera should look.
             CalibManager.Instance.get_real_by_ruler(UIData.Datas[0].Id, _point, ref resultPoint);
-            CalibManager.Instance.get_ruler_by_real(UIData.Datas[1].Id, taskState.Extend.SmallCameraId, resultPoint, out Point resPinxt);
-            UIData.VerifyCamX = resPinxt.X;
-            UIData.VerifyCamY = resPinxt.Y;
+            CalibManager.Instance.get_ruler_by_real(UIData.Datas[1].Id, taskState.Extend.SmallCameraId, resultPoint, out Point rulerPoint);
+            UIData.VerifyCamX = rulerPoint.X;
+            UIData.VerifyCamY = rulerPoint.Y;
         }
         #endregion 测试功能变量以及测试Command方法
 
