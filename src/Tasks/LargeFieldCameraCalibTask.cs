@@ -101,11 +101,11 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 && data.Datas[0].Point1X != null && data.Datas[0].Point1Y != null && data.Datas[0].Point1X != 0 && data.Datas[0].Point1Y != 0)
             {
                 var point = new Point((double)smallCamera.Point1X, (double)smallCamera.Point1Y);
-                Point pixPt;
+                Point realPt;
                 // Converts the small-field point through the small-field camera's ruler; the
                 // result, not the raw stage value, is what the relation is fitted against.
-                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out pixPt);
-                camera0coords.Add(pixPt);
+                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out realPt);
+                camera0coords.Add(realPt);
                 //X和Y是相反的情况
                 if (data.IsXYNeedConvert)
                 {
@@ -121,9 +121,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 && data.Datas[0].Point2X != null && data.Datas[0].Point2Y != null && data.Datas[0].Point2X != 0 && data.Datas[0].Point2Y != 0)
             {
                 var point = new Point((double)smallCamera.Point2X, (double)smallCamera.Point2Y);
-                Point pixPt;
-                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out pixPt);
-                camera0coords.Add(pixPt);
+                Point realPt;
+                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out realPt);
+                camera0coords.Add(realPt);
                 //X和Y是相反的情况
                 if (data.IsXYNeedConvert)
                 {
@@ -140,9 +140,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             {
 
                 var point = new Point((double)smallCamera.Point3X, (double)smallCamera.Point3Y);
-                Point pixPt;
-                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out pixPt);
-                camera0coords.Add(pixPt);
+                Point realPt;
+                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out realPt);
+                camera0coords.Add(realPt);
                 //X和Y是相反的情况
                 if (data.IsXYNeedConvert)
                 {
@@ -159,9 +159,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 && data.Datas[0].Point4X != null && data.Datas[0].Point4Y != null && data.Datas[0].Point4X != 0 && data.Datas[0].Point4Y != 0)
             {
                 var point = new Point((double)smallCamera.Point4X, (double)smallCamera.Point4Y);
-                Point pixPt;
-                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out pixPt);
-                camera0coords.Add(pixPt);
+                Point realPt;
+                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out realPt);
+                camera0coords.Add(realPt);
                 //X和Y是相反的情况
                 if (data.IsXYNeedConvert)
                 {
@@ -177,9 +177,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 && data.Datas[0].Point5X != null && data.Datas[0].Point5Y != null && data.Datas[0].Point5X != 0 && data.Datas[0].Point5Y != 0)
             {
                 var point = new Point((double)smallCamera.Point5X, (double)smallCamera.Point5Y);
-                Point pixPt;
-                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out pixPt);
-                camera0coords.Add(pixPt);
+                Point realPt;
+                ZalsaLiaHelper.Instance.Get_real_by_ruler(task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, point, out realPt);
+                camera0coords.Add(realPt);
                 //X和Y是相反的情况
                 if (data.IsXYNeedConvert)
                 {
@@ -208,9 +208,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             }
             // Runs whether or not the calibration succeeded, so error figures can be computed
             // against whatever relation is then in effect.
-            bool sucClibErrs = CalibManager.Instance.verify_calibErrs_in_wideAngle_and_smallfov(task.Extend.Data.Datas[0].Id,
+            bool calibErrsVerified = CalibManager.Instance.verify_calibErrs_in_wideAngle_and_smallfov(task.Extend.Data.Datas[0].Id,
                             task.Extend.Data.Datas[1].Id, task.Extend.SmallCameraId, camera1coords, camera0objs, ref dists);
-            if (sucClibErrs)
+            if (calibErrsVerified)
             {
                 task.Extend.Data.CaculateValue = dists;
             }
