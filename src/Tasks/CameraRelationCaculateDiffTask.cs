@@ -50,7 +50,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
             // The saved matrix for this camera is cleared before anything else, so a failed or
             // rejected calculation leaves no matrix behind.
-            ZalsaLiaHelper.Instance.clearCameraRelationMatrix(((object)wrapper.Camera.ConnectId as CameraPO).ID, UIDataManager.CalibDataDir);
+            ZalsaLiaHelper.Instance.clearCameraRelationMatrix((wrapper.Camera.ConnectId as CameraPO).ID, UIDataManager.CalibDataDir);
             List<Point> ptDest0 = new List<Point>();
             List<Point> ptSrc0 = new List<Point>();
             // A pair is used only when both entries have both coordinates for that slot, so
@@ -101,11 +101,11 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             }
             if (uiData1.AxisPosX5 != null && uiData1.AxisPosY5 != null && uiData2.AxisPosX5 != null && uiData2.AxisPosY5 != null)
             {
-                Point ptmm = new Point((double)uiData1.AxisPosX5.Value, (double)uiData1.AxisPosY5.Value);
+                Point ptmm = new Point(uiData1.AxisPosX5.Value, uiData1.AxisPosY5.Value);
                 Point ptmm0;
                 ZalsaLiaHelper.Instance.Get_real_by_ruler(uiData1.CameraId, uiData2.CameraId, ptmm, out ptmm0);
                 ptDest0.Add(ptmm0);
-                ptmm = new Point((double)uiData2.AxisPosX5.Value, (double)uiData2.AxisPosY5.Value);
+                ptmm = new Point(uiData2.AxisPosX5.Value, uiData2.AxisPosY5.Value);
                 ZalsaLiaHelper.Instance.Get_real_by_ruler(uiData2.CameraId, uiData2.CameraId, ptmm, out ptmm0);
                 ptSrc0.Add(ptmm0);
             }

@@ -65,7 +65,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             if (taskRunState.Extend.TestCalculate)
             {
                 string data;
-                result = SystemCallHelper.TestAlignCircleCenter(wrapper, ((object)wrapper.Camera.ConnectId as CameraPO).ID
+                result = SystemCallHelper.TestAlignCircleCenter(wrapper, (wrapper.Camera.ConnectId as CameraPO).ID
                     , taskRunState.Extend.Parameters.Datas[1].Id, rect1, axisX, axisY, out data);
             }
             else

@@ -44,7 +44,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             ZalmeFen.Device.IAxis axisZ = taskRunState.AxisZ;
 
             MwCamera camera = wrapper.Camera;
-            string camId = ((object)wrapper.Camera.ConnectId as CameraPO).ID;
+            string camId = (wrapper.Camera.ConnectId as CameraPO).ID;
 
             bool result = false;
             if (taskRunState.Extend.TestCalculate)
