@@ -22,9 +22,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var data = task.Extend.Data.Datas[1];
             // The property is read by name, so PointIndex must lie in 1 to 5 for the name to match
             // a property of the data item.
-            var point1X = SystemCallHelper.GetPropertyValue(data, $"Point{pointIndex}X") as double?;
-            var point1Y = SystemCallHelper.GetPropertyValue(data, $"Point{pointIndex}Y") as double?;
-            if (!point1X.HasValue || !point1Y.HasValue)
+            var pointX = SystemCallHelper.GetPropertyValue(data, $"Point{pointIndex}X") as double?;
+            var pointY = SystemCallHelper.GetPropertyValue(data, $"Point{pointIndex}Y") as double?;
+            if (!pointX.HasValue || !pointY.HasValue)
             {
                 MessageBox.Show(LangGet.GetMessage("LargeMoveToPointByIndexThePointPositionMustBeDetermined"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk); ;
                 return false;
