@@ -51,17 +51,13 @@ namespace ZalmeFen.Controls.SystemCalib
         {
 
             uiData = UIDataManager.Instance.GetUIData<CameraRelationData>(this._plist);
-            List<HardwareDevice> ds = new List<HardwareDevice>();
-
-            ds = devices;
-
             this.calibDevice = calibDevice;
             AxisX = p_axisX;
             AxisY = p_axisY;
             AxisZ = p_axisZ;
             AxisRotate = p_axisRotate;
-            InitData(uiData, ds);
-            HardwareDevices = ds;
+            InitData(uiData, devices);
+            HardwareDevices = devices;
             // Calculation is off when the chosen device is the ruler-slide camera.
             EnableCalculate = this.calibDevice != SelectedHardwareDevice;
             Regions = new ObservableCollection<PrimShape>();
@@ -86,17 +82,14 @@ namespace ZalmeFen.Controls.SystemCalib
 
             uiData = UIDataManager.Instance.GetUIData<CameraRelationData>(this._plist);
 
-            List<HardwareDevice> ds = new List<HardwareDevice>();
-
-            ds = devices;
             // With no ruler-slide camera, SelectedHardwareChange never turns calculation off.
             this.calibDevice = null;
             this.AxisX = p_axisX;
             this.AxisY = p_axisY;
             this.AxisZ = p_axisZ;
             this.AxisRotate = p_axisRotate;
-            InitData(uiData, ds);
-            HardwareDevices = ds;
+            InitData(uiData, devices);
+            HardwareDevices = devices;
             EnableCalculate = true;
             Regions = new ObservableCollection<PrimShape>();
             _camerabigVision = TaskManager.Instance.GetIntance(typeof(CameraRelationVisionBigTask));
@@ -194,9 +187,9 @@ namespace ZalmeFen.Controls.SystemCalib
                 if (ce.Camera == null) continue;
                 // The cast yields null when ConnectId is not a CameraPO, and co.ID then throws.
                 var co = ce.Camera.ConnectId as CameraPO;
-                var muid = p_uiData.Datas.Find(w => w.Id == ce.Id);
-                if (muid != null)
-                    muid.CameraId = co.ID;
+                var existing = p_uiData.Datas.Find(w => w.Id == ce.Id);
+                if (existing != null)
+                    existing.CameraId = co.ID;
                 else
                     p_uiData.Datas.Add(new CameraRelationDataItem() { Id = ce.Id, CameraId = co.ID, Name = ce.Name });
             }
@@ -402,12 +395,12 @@ namespace ZalmeFen.Controls.SystemCalib
                         // Datas[1] is taken as the fine camera's entry; this needs at least two
                         // items in uiData.Datas, otherwise the index throws and the catch below
                         // shows the exception text.
-                        var a2 = uiData.Datas[1];
+                        var fineCameraData = uiData.Datas[1];
                         Point po = new Point((double)SelectedSingleUIData.AxisPosXRuler, (double)SelectedSingleUIData.AxisPosYRuler);
                         // Maps the ruler point read on the coarse camera into the fine camera's
                         // axis coordinates; the mapping comes from the calibration data held by
                         // the algorithm helper.
-                        bool result = algorithmHelper.Sensor2Sensor(SelectedSingleUIData.CameraId, a2.CameraId, true, po, out Point output);
+                        bool result = algorithmHelper.Sensor2Sensor(SelectedSingleUIData.CameraId, fineCameraData.CameraId, true, po, out Point output);
                         if (result == false)
                         {
                             //"Failed to obtain the ruler value of fine camera. Please confirm whether the calibration data is complete"
