@@ -50,8 +50,7 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             // SingleOrDefault returns null when no item has this id and throws when two or more
             // items share it, so ids must be unique within Datas.
-            CameraRelationDataItem item = Datas.SingleOrDefault(p => p.Id == id);
-            return item;
+            return Datas.SingleOrDefault(p => p.Id == id);
         }
         public override void Copy(IParameter source)
         {
