@@ -37,13 +37,13 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             // only the small-field message.
             if (!data.Datas[1].Point1X.HasValue || !data.Datas[1].Point1Y.HasValue)
             {
-                MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskPoint1IsEmpty"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk); ;
+                MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskPoint1IsEmpty"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
             }
 
             if (!data.Datas[0].Point1X.HasValue || !data.Datas[0].Point1Y.HasValue)
             {
-                MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskWide-angleCameraPoint1CoordinateIsEmpty"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk); ;
+                MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskWide-angleCameraPoint1CoordinateIsEmpty"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
             }
             return true;
@@ -200,11 +200,11 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             {
                 //标定系数写入参数值
                 task.Extend.Data.RelationMatrix = m;
-                workerDispatcher.Invoke(() => MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskSuccessfulCalculation"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk)); ;
+                workerDispatcher.Invoke(() => MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskSuccessfulCalculation"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk));
             }
             else
             {
-                workerDispatcher.Invoke(() => MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskCalculationFailure"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk)); ;
+                workerDispatcher.Invoke(() => MessageBox.Show(LangGet.GetMessage("LargeFieldCameraCalibTaskCalculationFailure"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk));
             }
             // Runs whether or not the calibration succeeded, so error figures can be computed
             // against whatever relation is then in effect.

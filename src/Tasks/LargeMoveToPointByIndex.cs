@@ -26,7 +26,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var pointY = SystemCallHelper.GetPropertyValue(data, $"Point{pointIndex}Y") as double?;
             if (!pointX.HasValue || !pointY.HasValue)
             {
-                MessageBox.Show(LangGet.GetMessage("LargeMoveToPointByIndexThePointPositionMustBeDetermined"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk); ;
+                MessageBox.Show(LangGet.GetMessage("LargeMoveToPointByIndexThePointPositionMustBeDetermined"), "", " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
             }
             return true;
