@@ -635,9 +635,9 @@ namespace ZalmeFen.Controls.SystemCalib
             try
             {
                 int size = cameraData.BufferData.Length;
-                var prtMat = Marshal.AllocHGlobal(size);
-                Marshal.Copy(cameraData.BufferData, 0, prtMat, size);
-                cvImage.Ptr = prtMat;
+                var imagePtr = Marshal.AllocHGlobal(size);
+                Marshal.Copy(cameraData.BufferData, 0, imagePtr, size);
+                cvImage.Ptr = imagePtr;
                 cvImage.Height = (int)cameraData.Height;
                 cvImage.Width = (int)cameraData.Width;
                 cvImage.Type = "byte";
