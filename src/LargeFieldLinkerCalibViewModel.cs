@@ -209,28 +209,18 @@ namespace ZalmeFen.Controls.SystemCalib
                         // match the order in rel: capture slot 1 with real position 1, and so on
                         // up to 5.
                         List<Point> src = new List<Point>();
-                        Point p1 = new Point(UIData.AxisPosX.Value, UIData.AxisPosY.Value);
-                        src.Add(p1);
-                        Point p2 = new Point(UIData.AxisPosX2.Value, UIData.AxisPosY2.Value);
-                        src.Add(p2);
-                        Point p3 = new Point(UIData.AxisPosX3.Value, UIData.AxisPosY3.Value);
-                        src.Add(p3);
-                        Point p4 = new Point(UIData.AxisPosX4.Value, UIData.AxisPosY4.Value);
-                        src.Add(p4);
-                        Point p5 = new Point(UIData.AxisPosX5.Value, UIData.AxisPosY5.Value);
-                        src.Add(p5);
+                        src.Add(new Point(UIData.AxisPosX.Value, UIData.AxisPosY.Value));
+                        src.Add(new Point(UIData.AxisPosX2.Value, UIData.AxisPosY2.Value));
+                        src.Add(new Point(UIData.AxisPosX3.Value, UIData.AxisPosY3.Value));
+                        src.Add(new Point(UIData.AxisPosX4.Value, UIData.AxisPosY4.Value));
+                        src.Add(new Point(UIData.AxisPosX5.Value, UIData.AxisPosY5.Value));
 
                         List<Point> rel = new List<Point>();
-                        Point p6 = new Point(UIData.RealPosX.Value, UIData.RealPosY.Value);
-                        rel.Add(p6);
-                        Point p7 = new Point(UIData.RealPosX2.Value, UIData.RealPosY2.Value);
-                        rel.Add(p7);
-                        Point p8 = new Point(UIData.RealPosX3.Value, UIData.RealPosY3.Value);
-                        rel.Add(p8);
-                        Point p9 = new Point(UIData.RealPosX4.Value, UIData.RealPosY4.Value);
-                        rel.Add(p9);
-                        Point p10 = new Point(UIData.RealPosX5.Value, UIData.RealPosY5.Value);
-                        rel.Add(p10);
+                        rel.Add(new Point(UIData.RealPosX.Value, UIData.RealPosY.Value));
+                        rel.Add(new Point(UIData.RealPosX2.Value, UIData.RealPosY2.Value));
+                        rel.Add(new Point(UIData.RealPosX3.Value, UIData.RealPosY3.Value));
+                        rel.Add(new Point(UIData.RealPosX4.Value, UIData.RealPosY4.Value));
+                        rel.Add(new Point(UIData.RealPosX5.Value, UIData.RealPosY5.Value));
 
                         double[] relationMatrix;
                         // A failed calibration saves nothing, so the camera's stored matrix stays.
