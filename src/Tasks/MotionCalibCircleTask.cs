@@ -86,12 +86,12 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
         {
             object[] taskArgValue = state as object[];
             var taskObj = taskArgValue[0] as TaskRunState<MotionSysDataItem>;
-            var realPoints = taskArgValue[1] as List<List<Point>>;
-            var rulerPoints = taskArgValue[2] as List<List<Point>>;
+            var rulerPoints = taskArgValue[1] as List<List<Point>>;
+            var realPoints = taskArgValue[2] as List<List<Point>>;
 
             // CircleCalib walks the grid passed as its second argument and looks up the matching
             // entry in the third at the same row and index.
-            CircleCalib(taskObj, realPoints, rulerPoints);
+            CircleCalib(taskObj, rulerPoints, realPoints);
         }
 
         /// <summary>
