@@ -101,7 +101,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var axisZ = taskObj.AxisZ;
             var selectedSingleUIData = taskObj.Extend;
 
-            var raws = (int)selectedSingleUIData.Rows;
+            var rows = (int)selectedSingleUIData.Rows;
             var rowStep = (double)selectedSingleUIData.RowStep;
             var columns = (int)selectedSingleUIData.Columns;
             var columnStep = (double)selectedSingleUIData.ColumnStep;
@@ -135,7 +135,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             //轴运动到每一点下对应的真实值
             List<Point> realMotionPoints = new List<Point>();
             //每一次
-            List<Point> msurePoints = new List<Point>();
+            List<Point> measurePoints = new List<Point>();
 
             bool findSuc = true;
 
@@ -159,7 +159,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
             while (true)
             {
-                for (int y = r0; y < raws; y++)
+                for (int y = r0; y < rows; y++)
                 {
                     CheckCancel();
                     // A row resumed after its first point keeps the reference it already has.
@@ -241,7 +241,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                             realX = realStartX + x * columnStep;
                             realY = realStartY + y * rowStep;
                             var realPoint2 = new Point(realX, realY);
-                            msurePoints.Add(realPoint2);
+                            measurePoints.Add(realPoint2);
                             if (forceStart)
                             {
                                 // The first aligned point in a row becomes the reference for the
@@ -323,19 +323,19 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     if (selectedSingleUIData.IsCalib)
                     {
                         //执行矫正
-                        resMaritex = ZalsaLiaHelper.Instance.RulerToRealMaritex(selectedSingleUIData.UseUserDefineCameraId ? selectedSingleUIData.UserDefineCameraId : cameraWrapper.Id, axisList, msurePoints, raws, columns, rowStep, columnStep, UIDataManager.CalibDataDir);
+                        resMaritex = ZalsaLiaHelper.Instance.RulerToRealMaritex(selectedSingleUIData.UseUserDefineCameraId ? selectedSingleUIData.UserDefineCameraId : cameraWrapper.Id, axisList, measurePoints, rows, columns, rowStep, columnStep, UIDataManager.CalibDataDir);
                     }
                     bool resVerify = false;
                     if (selectedSingleUIData.IsVerify)
                     {
 
                         //执行验证
-                        resVerify = ZalsaLiaHelper.Instance.MotionVerify(selectedSingleUIData.UseUserDefineCameraId ? selectedSingleUIData.UserDefineCameraId : cameraWrapper.Id, axisList, msurePoints, realMotionPoints, UIDataManager.CalibDataDir);
+                        resVerify = ZalsaLiaHelper.Instance.MotionVerify(selectedSingleUIData.UseUserDefineCameraId ? selectedSingleUIData.UserDefineCameraId : cameraWrapper.Id, axisList, measurePoints, realMotionPoints, UIDataManager.CalibDataDir);
                     }
 
                     // The result lists are stored only when every point is found.
                     selectedSingleUIData.ResultAxisPoints = axisList;
-                    selectedSingleUIData.ResultRealPoints = msurePoints;
+                    selectedSingleUIData.ResultRealPoints = measurePoints;
                     #endregion
 
                     #region 提示标定结果
