@@ -50,10 +50,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var rectangle = newState.Regions[0].Region as ZalmeFen.Controls.ControlCanvas.Model.RectRegion;
                 var x1 = rectangle.CenterPoint.X - rectangle.Width / 2;
                 var y1 = rectangle.CenterPoint.Y - rectangle.Height / 2;
-                var x2 = rectangle.Width;
-                var y2 = rectangle.Height;
+                var width = rectangle.Width;
+                var height = rectangle.Height;
 
-                rectangle1 = new Rectangle1(y1, x1, y1 + y2, x1 + x2);
+                rectangle1 = new Rectangle1(y1, x1, y1 + height, x1 + width);
             }
             // The alignment result is overwritten; success depends only on finding the circle
             // again after the move.
