@@ -256,11 +256,11 @@ namespace ZalmeFen.Controls.SystemCalib
             foreach (var item in p_devices)
             {
                 var camera = item.Camera;
-                var camState = (camera.Camera.ConnectId as CameraPO);
+                var cameraPo = (camera.Camera.ConnectId as CameraPO);
                 var data = uiData.Datas.Find(w => w.Id == camera.Id);
                 if (data != null)
                 {
-                    data.CameraId = camState.ID;
+                    data.CameraId = cameraPo.ID;
                     continue;
                 }                   
                 else
@@ -268,7 +268,7 @@ namespace ZalmeFen.Controls.SystemCalib
                     data = new WideRangeMotionDataItem();
                     data.Id = camera.Id;
                     data.Name = camera.Name;
-                    data.CameraId = camState.ID;
+                    data.CameraId = cameraPo.ID;
                     uiData.Datas.Add(data);
                 }                    
             }           
@@ -323,14 +323,14 @@ namespace ZalmeFen.Controls.SystemCalib
                         // Built as row/column corners: top, left, bottom, right.
                         roi = new Rectangle1(y, x, y + height, x + width);
                     }
-                    SystemCallHelper.VerifyCalibResult(this.taskState.CameraWrapper, this.AxisX, this.AxisY, roi, out var str);
+                    SystemCallHelper.VerifyCalibResult(this.taskState.CameraWrapper, this.AxisX, this.AxisY, roi, out var errorInfo);
                     // The start point is taken from the axes after the alignment step, even when
                     // it reports an error.
                     this.selectedSingleUIData.StartAxisX = this.AxisX.GetPositionImmediate();
                     this.selectedSingleUIData.StartAxisY = this.AxisY.GetPositionImmediate();           
-                    if (!string.IsNullOrEmpty(str))
+                    if (!string.IsNullOrEmpty(errorInfo))
                     {
-                        dispatcher.Invoke(() => ZallavoControl.Controls.MessageBox.Show(str, null, null, MessageBoxButton.OK, MessageBoxImage.Error));
+                        dispatcher.Invoke(() => ZallavoControl.Controls.MessageBox.Show(errorInfo, null, null, MessageBoxButton.OK, MessageBoxImage.Error));
                         
                     }
                     else dispatcher.Invoke(() => ZallavoControl.Controls.MessageBox.Show("对齐圆心成功", "", "提示", MessageBoxButton.OK, MessageBoxImage.Information));
