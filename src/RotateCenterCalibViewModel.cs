@@ -410,8 +410,8 @@ namespace ZalmeFen.Controls.SystemCalib
                     _rulerPoint.Y = AxisY.State.ActualPos;
                     // The same camera id is passed as both source and target. On failure
                     // CurrentRealX/Y keep their old values.
-                    var ff = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, _rulerPoint, out var point);
-                    if (ff)
+                    var converted = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, _rulerPoint, out var point);
+                    if (converted)
                     {
                         UIData.CurrentRealX = point.X;
                         UIData.CurrentRealY = point.Y;
@@ -455,8 +455,8 @@ namespace ZalmeFen.Controls.SystemCalib
                 {
                     var ruler = new Point(AxisX.State.ActualPos, AxisY.State.ActualPos);
 
-                    var ff = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, ruler, out var real);
-                    if (ff)
+                    var converted = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, ruler, out var real);
+                    if (converted)
                     {
                         // Deviation is the expected real centre minus the real position of the
                         // current axis X/Y. For example, RotateRealX 100.0 and real.X 99.8 give
