@@ -450,13 +450,13 @@ namespace ZalmeFen.Controls.SystemCalib
             {
                 return new DelegateCommand(() =>
                 {
-                    double oldCenterX = 0;
-                    double oldCenterY = 0;
+                    double centerRulerX = 0;
+                    double centerRulerY = 0;
                     // All four stage coordinates must have been captured with SetPoint1Cmd and
                     // SetPoint2Cmd first. The nullable casts below rely on this check.
                     if (UIData.AxisPoint1X == null || UIData.AxisPoint1Y == null || UIData.AxisPoint2X == null || UIData.AxisPoint2Y == null)
                     {
-                        MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelUncollectedData"), (string)null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelUncollectedData"), null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
                     // The two branches place the centre on the other side of the chord P1-P2. The
@@ -469,52 +469,52 @@ namespace ZalmeFen.Controls.SystemCalib
                         // Solving P2 = C + R(P1 − C) with R(x,y) = (−y,x) gives these formulas.
                         // For example, P1 = (10,0) and P2 = (0,10) give C = ((0−10+10+0)/2,
                         // (10+0+0−10)/2) = (0,0).
-                        oldCenterX = (double)(UIData.AxisPoint2X - UIData.AxisPoint2Y + UIData.AxisPoint1X + UIData.AxisPoint1Y) / 2;
-                        oldCenterY = (double)(UIData.AxisPoint2Y + UIData.AxisPoint2X + UIData.AxisPoint1Y - UIData.AxisPoint1X) / 2;
+                        centerRulerX = (double)(UIData.AxisPoint2X - UIData.AxisPoint2Y + UIData.AxisPoint1X + UIData.AxisPoint1Y) / 2;
+                        centerRulerY = (double)(UIData.AxisPoint2Y + UIData.AxisPoint2X + UIData.AxisPoint1Y - UIData.AxisPoint1X) / 2;
                     }
                     else
                     {
                         // This is the mirror of the branch above with P1 and P2 swapped. For
                         // example, P1 = (0,10) and P2 = (10,0) give C = ((0−10+10+0)/2,
                         // (10+0+0−10)/2) = (0,0).
-                        oldCenterX = (double)(UIData.AxisPoint1X - UIData.AxisPoint1Y + UIData.AxisPoint2X + UIData.AxisPoint2Y) / 2;
-                        oldCenterY = (double)(UIData.AxisPoint1Y + UIData.AxisPoint1X + UIData.AxisPoint2Y - UIData.AxisPoint2X) / 2;
+                        centerRulerX = (double)(UIData.AxisPoint1X - UIData.AxisPoint1Y + UIData.AxisPoint2X + UIData.AxisPoint2Y) / 2;
+                        centerRulerY = (double)(UIData.AxisPoint1Y + UIData.AxisPoint1X + UIData.AxisPoint2Y - UIData.AxisPoint2X) / 2;
                     }
                     // The stage-coordinate centre is stored before any conversion, so it is kept
                     // even if the conversion step goes wrong.
-                    UIData.RotateCenterRulerX = oldCenterX;
-                    UIData.RotateCenterRulerY = oldCenterY;
-                    Point P_Realpoint1;
+                    UIData.RotateCenterRulerX = centerRulerX;
+                    UIData.RotateCenterRulerY = centerRulerY;
+                    Point realPoint1;
                     // The same Id is passed as both arguments, so the conversion uses the
                     // calibration stored for this screen's camera.
-                    bool converted = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint1X, (double)UIData.AxisPoint1Y), out P_Realpoint1);
-                    Point P_Realpoint2;
-                    converted &= ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint2X, (double)UIData.AxisPoint2Y), out P_Realpoint2);
+                    bool converted = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint1X, (double)UIData.AxisPoint1Y), out realPoint1);
+                    Point realPoint2;
+                    converted &= ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point((double)UIData.AxisPoint2X, (double)UIData.AxisPoint2Y), out realPoint2);
                     // A failed conversion leaves no real centre, so none can be saved to the sensor.
                     if (!converted)
                     {
                         UIData.RotateCenterX = null;
                         UIData.RotateCenterY = null;
-                        MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelFailedToObtainTruthValueConfirmTheCalibrationDataIsCorrect"), (string)null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelFailedToObtainTruthValueConfirmTheCalibrationDataIsCorrect"), null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         return;
                     }
-                    double oldCenterRealX = 0;
-                    double oldCenterRealY = 0;
+                    double centerRealX = 0;
+                    double centerRealY = 0;
                     // The centre is solved again from the converted points instead of converting
                     // the stage-coordinate centre. This means the calibrated centre comes from the
                     // same two captures under the same xor rule.
                     if (UIData.IsForwardRotate ^ UIData.IsClockwise)
                     {
-                        oldCenterRealX = (double)(P_Realpoint2.X - P_Realpoint2.Y + P_Realpoint1.X + P_Realpoint1.Y) / 2;
-                        oldCenterRealY = (double)(P_Realpoint2.Y + P_Realpoint2.X + P_Realpoint1.Y - P_Realpoint1.X) / 2;
+                        centerRealX = (realPoint2.X - realPoint2.Y + realPoint1.X + realPoint1.Y) / 2;
+                        centerRealY = (realPoint2.Y + realPoint2.X + realPoint1.Y - realPoint1.X) / 2;
                     }
                     else
                     {
-                        oldCenterRealX = (double)(P_Realpoint1.X - P_Realpoint1.Y + P_Realpoint2.X + P_Realpoint2.Y) / 2;
-                        oldCenterRealY = (double)(P_Realpoint1.Y + P_Realpoint1.X + P_Realpoint2.Y - P_Realpoint2.X) / 2;
+                        centerRealX = (realPoint1.X - realPoint1.Y + realPoint2.X + realPoint2.Y) / 2;
+                        centerRealY = (realPoint1.Y + realPoint1.X + realPoint2.Y - realPoint2.X) / 2;
                     }
-                    UIData.RotateCenterX = oldCenterRealX;
-                    UIData.RotateCenterY = oldCenterRealY;
+                    UIData.RotateCenterX = centerRealX;
+                    UIData.RotateCenterY = centerRealY;
                 });
             }
         }
@@ -525,20 +525,20 @@ namespace ZalmeFen.Controls.SystemCalib
             {
                 return new DelegateCommand(() =>
                 {
-                    double X = AxisX.State.ActualPos;
-                    double Y = AxisY.State.ActualPos;
+                    double rulerX = AxisX.State.ActualPos;
+                    double rulerY = AxisY.State.ActualPos;
                     // This converts the live stage position with the camera's calibration. On
                     // failure the previous CurrentRealX and CurrentRealY values are left as they
                     // were.
-                    bool OK = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point(X, Y), out var p);
-                    if (OK)
+                    bool converted = ZalsaLiaHelper.Instance.Get_real_by_ruler(UIData.Id, UIData.Id, new Point(rulerX, rulerY), out var p);
+                    if (converted)
                     {
                         UIData.CurrentRealX = p.X;
                         UIData.CurrentRealY = p.Y;
                     }
                     else
                     {
-                        MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelFailedToObtainTruthValueConfirmTheCalibrationDataIsCorrect"), (string)null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelFailedToObtainTruthValueConfirmTheCalibrationDataIsCorrect"), null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }
 
                 });
@@ -680,12 +680,12 @@ namespace ZalmeFen.Controls.SystemCalib
                         uiData.Write();
                         if (UIData.RotateCenterX == null || UIData.RotateCenterY == null)
                         {
-                            MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelNotCalculatedOrCalculatedIncorrectly"), (string)null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            MessageBox.Show(LangGet.GetMessage("RotateCenterSimpleViewModelNotCalculatedOrCalculatedIncorrectly"), null, " ", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                             return;
                         }
                         /// 示教参数
-                        CalibXYT r_xyt = new CalibXYT(UIData.Id, 2, (double)UIData.RotateCenterX, (double)UIData.RotateCenterY, 0);
-                        ZalsaLiaHelper.Instance.SaveSensor(r_xyt);
+                        CalibXYT calibXYT = new CalibXYT(UIData.Id, 2, (double)UIData.RotateCenterX, (double)UIData.RotateCenterY, 0);
+                        ZalsaLiaHelper.Instance.SaveSensor(calibXYT);
                     }
                 });
             }
