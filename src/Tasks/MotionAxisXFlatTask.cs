@@ -92,7 +92,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
 
                 // Check has already rejected a missing XDirSpace, so .Value is read here without a
                 // null test.
-                var xDirSpace = (double)selectedSingleUIData.XDirSpace.Value;
+                var xDirSpace = selectedSingleUIData.XDirSpace.Value;
                 // Spacings under 0.01 in magnitude are refused. The step length is the baseline of
                 // the measured line, and the sign of the spacing sets the step direction.
                 if (Math.Abs(xDirSpace) < 0.01)
@@ -237,7 +237,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var axisZ = taskObj.AxisZ;
                 var axisRotate = taskObj.AxisRotate;
 
-                var xDirSpace = (double)selectedSingleUIData.XDirSpace.Value;
+                var xDirSpace = selectedSingleUIData.XDirSpace.Value;
                 if (Math.Abs(xDirSpace) < 0.01)
                 {
                     MessageBox.Show("X方向间距太小，先设置X方向间距");

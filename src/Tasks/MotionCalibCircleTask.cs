@@ -111,9 +111,9 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var axisZ = taskObj.AxisZ;
             var selectedSingleUIData = taskObj.Extend;
 
-            var rowGrid = (double)selectedSingleUIData.RowStep.Value;
-            var colGrid = (double)selectedSingleUIData.ColumnStep.Value;
-            var threshold = (double)selectedSingleUIData.Threshold.Value;
+            var rowGrid = selectedSingleUIData.RowStep.Value;
+            var colGrid = selectedSingleUIData.ColumnStep.Value;
+            var threshold = selectedSingleUIData.Threshold.Value;
 
 
             // 计算ROI区域
@@ -135,7 +135,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 // The Z speed is written into the axis parameters before the move and is still set
                 // afterward.
                 axisZ.Param.Velocity = 1.0;
-                MortorMotion.SafeAbsoluteMove(axisZ, (double)selectedSingleUIData.CameraZPos.Value);
+                MortorMotion.SafeAbsoluteMove(axisZ, selectedSingleUIData.CameraZPos.Value);
                 SystemCallHelper.WaitStop(axisZ);
             }
 
