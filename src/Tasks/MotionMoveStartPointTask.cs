@@ -22,7 +22,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var taskObj = state as TaskRunState<MotionSysDataItem>;
             if (taskObj != null)
             {
-                taskObj = state as TaskRunState<MotionSysDataItem>;
                 var cameraWrapper = taskObj.CameraWrapper;
                 var axisX = taskObj.AxisX;
                 var axisY = taskObj.AxisY;
@@ -39,7 +38,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                 if (taskObj2 != null)
                 {
-                    taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                     var cameraWrapper = taskObj2.CameraWrapper;
                     var axisX = taskObj2.AxisX;
                     var axisY = taskObj2.AxisY;
@@ -65,7 +63,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var taskObj = state as TaskRunState<MotionSysDataItem>;
             if (taskObj != null)
             {
-                taskObj = state as TaskRunState<MotionSysDataItem>;
                 var cameraWrapper = taskObj.CameraWrapper;
                 var axisX = taskObj.AxisX;
                 var axisY = taskObj.AxisY;
@@ -86,7 +83,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                 if (taskObj2 != null)
                 {
-                    taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                     var cameraWrapper = taskObj2.CameraWrapper;
                     var axisX = taskObj2.AxisX;
                     var axisY = taskObj2.AxisY;

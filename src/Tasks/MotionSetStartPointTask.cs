@@ -17,7 +17,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var taskObj = state as TaskRunState<MotionSysDataItem>;
             if (taskObj != null)
             {
-                taskObj = state as TaskRunState<MotionSysDataItem>;
                 var cameraWrapper = taskObj.CameraWrapper;
                 if (cameraWrapper.Camera == null || !cameraWrapper.Camera.IsGrabbing)
                 {
@@ -30,7 +29,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                 if (taskObj2 != null)
                 {
-                    taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                     var cameraWrapper = taskObj2.CameraWrapper;
                     if (cameraWrapper.Camera == null || !cameraWrapper.Camera.IsGrabbing)
                     {
@@ -47,7 +45,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             var taskObj = state as TaskRunState<MotionSysDataItem>;
             if (taskObj != null)
             {
-                taskObj = state as TaskRunState<MotionSysDataItem>;
                 var cameraWrapper = taskObj.CameraWrapper;
                 var selectedSingleUIData = taskObj.Extend;
                 Rectangle1 rect = null;
@@ -90,7 +87,6 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 var taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                 if (taskObj2 != null)
                 {
-                    taskObj2 = state as TaskRunState<DistortionCorrectionDataItem>;
                     var cameraWrapper = taskObj2.CameraWrapper;
                     var selectedSingleUIData = taskObj2.Extend;
                     Rectangle1 rect = null;
