@@ -146,7 +146,6 @@ namespace ZalmeFen.Controls.SystemCalib
                         UIData.Times = null;
                         UIData.Speed = null;
                         UIData.CameraZPos = null;
-                        UIData.Times = null;
                         UIData.Max_offset = null;
                         UIData.Mean_offset = null;
                     }
