@@ -70,7 +70,6 @@ namespace ZalmeFen.Controls.SystemCalib
         protected override void SelectedHardwareChange()
         {
 
-            var cemeraId = selectedHardwareDevice.Camera.Id;
             // Looks up the item by the camera extension id. InitData keys items by that id, so a
             // match relies on InitData having run for this device.
             SelectedSingleUIData = uiData.GetMotionSysUISingleData(selectedHardwareDevice.Camera.Id);
