@@ -37,8 +37,7 @@ namespace ZalmeFen.Controls.SystemCalib
             // SingleOrDefault returns null when no item has this id and throws
             // InvalidOperationException when two items share it, so ids must stay unique within
             // Datas.
-            MotionSysDataItem data = Datas.SingleOrDefault((MotionSysDataItem p) => p.Id == id);
-            return data;
+            return Datas.SingleOrDefault(p => p.Id == id);
         }
 
         public override void Copy(IParameter source)

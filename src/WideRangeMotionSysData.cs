@@ -37,9 +37,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// </summary>
         public WideRangeMotionDataItem GetMotionSysUISingleData(string id)
         {
-            WideRangeMotionDataItem data = Datas.SingleOrDefault(p => p.Id == id);
-
-            return data;
+            return Datas.SingleOrDefault(p => p.Id == id);
         }
 
         public override void Copy(IParameter source)
