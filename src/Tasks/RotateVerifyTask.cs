@@ -58,15 +58,13 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             SystemCallHelper.WaitStop(AxisRotate);
             var res = ZalsaLiaHelper.Instance.Rotate_centre_verify(uiData.Id, uiData.Id,
                 new Point(posX, posY), new Point(uiData.RotateCenterX.Value, uiData.RotateCenterY.Value),
-                rotateDeg, out var move_dist,out realOut);
+                rotateDeg, out var rulerOut,out realOut);
 
             if(res)
             {
-                var posx = move_dist.X;
-                var posy = move_dist.Y;
                 // Both moves wait individually here, so X finishes before Y starts.
-                AxisX.SafeAbsoluteMove(posx, true);
-                AxisY.SafeAbsoluteMove(posy, true);
+                AxisX.SafeAbsoluteMove(rulerOut.X, true);
+                AxisY.SafeAbsoluteMove(rulerOut.Y, true);
             }
 
             workerDispatcher.Invoke(() =>
