@@ -203,8 +203,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 List<List<Point>> new_points2s = new List<List<SemiconductorVisionAlgorithm.SemiParams.Point>>();
                 List<SemiconductorVisionAlgorithm.SemiParams.Point> retPoints = new List<SemiconductorVisionAlgorithm.SemiParams.Point>();
                 List<double> retDisMax = new List<double>();
-                List<double> retDisAvg = new List<double>();
-                calibResult = ZalsaLiaHelper.Instance.CalibRepts(cameraWrapper.Id, axisPoints2s, pixPoints2s, out new_points2s, out retPoints, out retDisMax, out retDisAvg, CalibDataDir);
+                List<double> retDisStdev = new List<double>();
+                calibResult = ZalsaLiaHelper.Instance.CalibRepts(cameraWrapper.Id, axisPoints2s, pixPoints2s, out new_points2s, out retPoints, out retDisMax, out retDisStdev, CalibDataDir);
                 // Keeps the largest per-pass maximum; it stays 0 if the list is empty.
                 foreach (var dis in retDisMax)
                 {
