@@ -193,12 +193,12 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 pointOld.Y = axisY.State.ActualPos;
                 ptr = SystemCallHelper.GetImageHandle(cameraData);
 
-                // realCenter3 receives the pixel centre here; realCenter4 below is its
+                // ptSrcCenter3 receives the pixel centre here; realCenter4 below is its
                 // real-coordinate counterpart.
-                ZalsaLiaHelper.Instance.CaptureCircleCenter(selectedSingleUIData.Id, cameraData.Width, cameraData.Height, ptr, out Point realCenter3, 0, rectangle1);
+                ZalsaLiaHelper.Instance.CaptureCircleCenter(selectedSingleUIData.Id, cameraData.Width, cameraData.Height, ptr, out Point ptSrcCenter3, 0, rectangle1);
                 SystemCallHelper.DisposeImage(cameraData, ptr);
 
-                CalibManager.Instance.get_real_by_pixel(selectedSingleUIData.Id, 0, pointOld, realCenter3, out Point realCenter4);
+                CalibManager.Instance.get_real_by_pixel(selectedSingleUIData.Id, 0, pointOld, ptSrcCenter3, out Point realCenter4);
 
 
                 // 求出两次识别的相对于像素原点的实际坐标
@@ -326,10 +326,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                 pointOld.Y = axisY.State.ActualPos;
                 ptr = SystemCallHelper.GetImageHandle(cameraData);
 
-                ZalsaLiaHelper.Instance.CaptureCircleCenter(selectedSingleUIData.Id, cameraData.Width, cameraData.Height, ptr, out Point realCenter3, 0, rectangle1);
+                ZalsaLiaHelper.Instance.CaptureCircleCenter(selectedSingleUIData.Id, cameraData.Width, cameraData.Height, ptr, out Point ptSrcCenter3, 0, rectangle1);
                 SystemCallHelper.DisposeImage(cameraData, ptr);
 
-                CalibManager.Instance.get_real_by_pixel(selectedSingleUIData.Id, 0, pointOld, realCenter3, out Point realCenter4);
+                CalibManager.Instance.get_real_by_pixel(selectedSingleUIData.Id, 0, pointOld, ptSrcCenter3, out Point realCenter4);
 
 
                 // 求出两次识别的相对于像素原点的实际坐标
