@@ -63,16 +63,16 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             List<SemiconductorVisionAlgorithm.SemiParams.Point> axisPointAll = new List<SemiconductorVisionAlgorithm.SemiParams.Point>();
 
             // Order matters: entry i of the axis list pairs with entry i of the pixel list.
-            var point1 = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint1X.Value, uiData.AxisPoint1Y.Value);
-            axisPointAll.Add(point1);
-            point1 = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint2X.Value, uiData.AxisPoint2Y.Value);
-            axisPointAll.Add(point1);
-            point1 = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint3X.Value, uiData.AxisPoint3Y.Value);
-            axisPointAll.Add(point1);
-            point1 = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint4X.Value, uiData.AxisPoint4Y.Value);
-            axisPointAll.Add(point1);
-            point1 = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint5X.Value, uiData.AxisPoint5Y.Value);
-            axisPointAll.Add(point1);
+            var point = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint1X.Value, uiData.AxisPoint1Y.Value);
+            axisPointAll.Add(point);
+            point = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint2X.Value, uiData.AxisPoint2Y.Value);
+            axisPointAll.Add(point);
+            point = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint3X.Value, uiData.AxisPoint3Y.Value);
+            axisPointAll.Add(point);
+            point = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint4X.Value, uiData.AxisPoint4Y.Value);
+            axisPointAll.Add(point);
+            point = new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.AxisPoint5X.Value, uiData.AxisPoint5Y.Value);
+            axisPointAll.Add(point);
 
             List < SemiconductorVisionAlgorithm.SemiParams.Point> pixPoints = new List<SemiconductorVisionAlgorithm.SemiParams.Point>();
             pixPoints.Add(new SemiconductorVisionAlgorithm.SemiParams.Point(uiData.PixPoint1X.Value, uiData.PixPoint1Y.Value));
