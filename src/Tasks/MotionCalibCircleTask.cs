@@ -161,8 +161,8 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                     // 单行从左到右，双行从右到左
                     int index = isForward ? p : temp.Count - 1 - p;
                     MoveAndWait(axisX, axisY, temp[index]);
-                    bool bl = SystemCallHelper.AlignCircleCenter(cameraWrapper, rectangle1, axisX, axisY, out string msg, 5, threshold);
-                    if (bl)
+                    bool aligned = SystemCallHelper.AlignCircleCenter(cameraWrapper, rectangle1, axisX, axisY, out string msg, 5, threshold);
+                    if (aligned)
                     {
                         // The stage position after centring is taken as the measured coordinate of
                         // this mark.
