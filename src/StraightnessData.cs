@@ -210,7 +210,7 @@ namespace ZalmeFen.Controls.SystemCalib
         {
             return (Rows == null && RowStep == null && Columns == null &&
                        ColumnStep == null && Times == null && Speed == null &&
-                       CameraZPos == null && Times == null);
+                       CameraZPos == null);
         }
 
         /// <summary>
