@@ -326,9 +326,9 @@ namespace ZalmeFen.Controls.SystemCalib
                 // task.
                 BtnEnabled(() => TaskManager.Instance.AsyncStart(_motionCalib, new object[] { taskState, rulerPoints, realPoints }), "BtnEnable");
             }
-            catch (Exception exo)
+            catch (Exception ex)
             {
-               ZallavoControl.Controls.MessageBox.Show(exo.ToString(), null, null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.None, System.Windows.MessageBoxResult.None);
+               ZallavoControl.Controls.MessageBox.Show(ex.ToString(), null, null, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.None, System.Windows.MessageBoxResult.None);
             }
         }
 
