@@ -80,9 +80,9 @@ namespace ZalmeFen.Controls.SystemCalib
             }
         }
 
-        private void CalibTask_PointMoveEvent(double arg1, double arg2)
+        private void CalibTask_PointMoveEvent(double x, double y)
         {
-            PointMoveStepEvent?.Invoke(arg1, arg2);
+            PointMoveStepEvent?.Invoke(x, y);
         }
 
         /// <summary>
