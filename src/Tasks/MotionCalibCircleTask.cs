@@ -171,10 +171,10 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
                         // IsCalib the calibration rows.
                         if (selectedSingleUIData.IsVerify)
                         {
-                            ZalsaLiaHelper.Instance.Get_real_by_ruler(cameraWrapper.Id, cameraWrapper.Id, currentPoint, out Point rulerPoint);
+                            ZalsaLiaHelper.Instance.Get_real_by_ruler(cameraWrapper.Id, cameraWrapper.Id, currentPoint, out Point realCalculatedPoint);
                             listRealPoints.Add(new Point(realPoints[i][index].X, realPoints[i][index].Y));
-                            listRulerPoints.Add(rulerPoint);
-                            listRealCalculatedPoints.Add(currentPoint);
+                            listRealCalculatedPoints.Add(realCalculatedPoint);
+                            listRulerPoints.Add(currentPoint);
                         }
                         if (selectedSingleUIData.IsCalib)
                         {
@@ -214,7 +214,7 @@ namespace ZalmeFen.Controls.SystemCalib.Tasks
             }
             if (selectedSingleUIData.IsVerify)
             {
-                verifyResult = ZalsaLiaHelper.Instance.MotionVerify(cameraWrapper.Id, listRealCalculatedPoints, listRealPoints, listRulerPoints, UIDataManager.CalibDataDir);
+                verifyResult = ZalsaLiaHelper.Instance.MotionVerify(cameraWrapper.Id, listRulerPoints, listRealPoints, listRealCalculatedPoints, UIDataManager.CalibDataDir);
             }
 
             // The result messages are shown through workerDispatcher rather than from the thread
