@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using MessageBox = ZallavoControl.Controls.MessageBox;
-using SemicondutorVision = SemiconductorVisionAlgorithm;
+using SemiconductorVision = SemiconductorVisionAlgorithm;
 
 namespace ZalmeFen.Controls.SystemCalib
 {
@@ -35,7 +35,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <summary>
         /// 图像分辨率
         /// </summary>
-        private SemicondutorVision.SemiCalib.SensorPix selectedSensor;
+        private SemiconductorVision.SemiCalib.SensorPix selectedSensor;
 
         /// <summary>
         /// 标定辅助算法
@@ -65,7 +65,7 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <summary>
         /// 图像分辨列表
         /// </summary>
-        private List<SemicondutorVision.SemiCalib.SensorPix> sensors = new List<SemicondutorVision.SemiCalib.SensorPix>();
+        private List<SemiconductorVision.SemiCalib.SensorPix> sensors = new List<SemiconductorVision.SemiCalib.SensorPix>();
 
         /// <summary>
         /// 任务状态
@@ -289,7 +289,7 @@ namespace ZalmeFen.Controls.SystemCalib
                 //产生分辨率对象
                 if (!sensors.Exists(w => w.Serial_number == data.Id))
                 {
-                    var sensor = new SemicondutorVision.SemiCalib.SensorPix();
+                    var sensor = new SemiconductorVision.SemiCalib.SensorPix();
                     sensor.Serial_number = data.Id;
                     // Module 0 matches the module number used when the sensor is fetched back on
                     // save.
@@ -592,7 +592,7 @@ namespace ZalmeFen.Controls.SystemCalib
                             // The sensor saved here is fetched again from the calibration manager
                             // by ID and module 0, not taken from the local list, so it carries
                             // whatever the algorithm side holds for this camera at save time.
-                            selectedSensor = SemicondutorVision.SemiCalib.CalibManager.Get_Calib_Object(SelectedSingleUIData.Id, 0) as SemicondutorVision.SemiCalib.SensorPix;
+                            selectedSensor = SemiconductorVision.SemiCalib.CalibManager.Get_Calib_Object(SelectedSingleUIData.Id, 0) as SemiconductorVision.SemiCalib.SensorPix;
                             ZalsaLiaHelper.Instance.SaveSensor(selectedSensor);
                         }
                     }

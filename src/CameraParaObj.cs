@@ -1,4 +1,4 @@
-using SemicondutorVision = SemiconductorVisionAlgorithm;
+using SemiconductorVision = SemiconductorVisionAlgorithm;
 
 namespace ZalmeFen.Controls.SystemCalib
 {
@@ -15,6 +15,6 @@ namespace ZalmeFen.Controls.SystemCalib
         /// <summary>
         /// 图像分辨率
         /// </summary>
-        public SemicondutorVision.SemiCalib.SensorPix SensorPix { get; set; }
+        public SemiconductorVision.SemiCalib.SensorPix SensorPix { get; set; }
     }
 }
