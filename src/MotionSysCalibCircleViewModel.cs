@@ -201,7 +201,7 @@ namespace ZalmeFen.Controls.SystemCalib
                     var cameraExtend = item.Camera;
                     var cameraPo = cameraExtend.Camera.ConnectId as ZalmeFen.Device.Drivers.CameraPO;
                     var motion = uiData.Datas.Find(w => w.Id == cameraExtend.Id || w.Id == cameraPo.ID);
-                    if (motion != null) { motion.Id = cameraExtend.Id; motion.CameraId = cameraExtend.Id; ; }
+                    if (motion != null) { motion.Id = cameraExtend.Id; motion.CameraId = cameraExtend.Id; }
                     else
                     {
                         MotionSysDataItem syd = new MotionSysDataItem();
